@@ -136,13 +136,13 @@ namespace ProjectOne
             Game.Activity = this;
             game = new Game1();
 
-            ((View)game.Window).LayoutChange += Window_LayoutChange;
-            ((View)game.Window).SystemUiVisibilityChange += Window_SystemUiVisibilityChange;
+            game.Window.RootView.LayoutChange += Window_LayoutChange;
+            game.Window.RootView.SystemUiVisibilityChange += Window_SystemUiVisibilityChange;
 
             // The game view must be the content view before Run, or there is no surface to draw
             // on.
-            base.SetContentView((View)game.Window);
-            GraphicsDeviceManager.HideSystemUI((View)game.Window);
+            base.SetContentView(game.Window.RootView);
+            GraphicsDeviceManager.HideSystemUI(game.Window.RootView);
 
            game.Run();
             if (this is PhoneActivity)

@@ -44,7 +44,7 @@ namespace ProjectOne
             debug_output_filename_rooted = Path.GetFullPath(debug_output_filename);
             // Both files live in the cache directory and are attached to crash reports.
             Trace.Listeners.Add(trace_listener = new MyTraceListener(trace_output_filename, "myTraceListener"));
-            Debug.Listeners.Add(debug_listener = new MyTraceListener(debug_output_filename, "myDebugListener"));
+            Trace.Listeners.Add(debug_listener = new MyTraceListener(debug_output_filename, "myDebugListener"));
         }
         static TextWriterTraceListener debug_listener;
         static TextWriterTraceListener trace_listener;
@@ -231,7 +231,7 @@ namespace ProjectOne
             }
             if (Trace.Listeners != null)
             {
-                Debug.Listeners.Remove(debug_listener);
+                Trace.Listeners.Remove(debug_listener);
             }
             if (trace_listener != null) trace_listener.Dispose();
             if (debug_listener != null) debug_listener.Dispose();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using RPG;
-using RPGData;
 
 namespace ProjectOne
 {

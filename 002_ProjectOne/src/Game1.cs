@@ -23,6 +23,8 @@ namespace ProjectOne
         public BloomComponent bloom;
         private GameServices HBGameServices;
         private static int mainThreadId = -1;
+        // The GL context of MonoGame for Android can be lost while paused; DesktopGL keeps its context, so this stays false here.
+        private bool AndroidContextLost;
 
         public bool ReadyToInitializeGameInstance{
             get{
@@ -88,7 +90,7 @@ namespace ProjectOne
             TaskSupport.initialize();
             Constants.reset();
 
-            Globals.ServiceProvider = new Google_ServiceProvider(this);
+            Globals.ServiceProvider = new Fake_ServiceProvider(this);
 
             Globals.current_version_string = ApplicationUtilities.GetVersionString();
 
@@ -140,7 +142,7 @@ namespace ProjectOne
             mainThreadId = Thread.CurrentThread.ManagedThreadId;
 
             Window.AllowUserResizing = true;
-            Window.ClientSizeChanged += new EventHandler(Window_ClientSizeChanged);
+            Window.ClientSizeChanged += new EventHandler<EventArgs>(Window_ClientSizeChanged);
 
             ShutDownDetect.StartUp();
 
@@ -684,7 +686,7 @@ namespace ProjectOne
         {
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
         }

@@ -172,7 +172,7 @@ namespace ProjectOne
             var diagnostic_data = new StringBuilder();
             diagnostic_data.AppendLine("=> Begin Crash Diagnostic Data =>");
 
-            RPG.Preferences p0 = RPG.Preferences.instance;
+            RPG.AccountPreferences p0 = RPG.Preferences.instance;
             if (p0 != null)
             { p0.AppendCrashInfos(diagnostic_data); }
             diagnostic_data.AppendLine("Sw: " + Globals.current_version_string);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using RPG;
-using RPG.Types;
 
 namespace ProjectOne
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using RPG.Extensions;
+using static RPG.Extensions;
 
 namespace ProjectOne
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using RPG.Types;
 
 using Microsoft.Xna.Framework.Graphics;
 

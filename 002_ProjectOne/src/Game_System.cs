@@ -1,7 +1,6 @@
 using System.IO;
 
 using RPG;
-using RPG.Types;
 
 namespace ProjectOne
 {

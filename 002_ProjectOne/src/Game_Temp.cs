@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using RPG;
-using RPG.Types;
 
 using Microsoft.Xna.Framework.Graphics;
 

@@ -47,7 +47,7 @@ namespace ProjectOne
 		// Loads a vehicle graphic, sound effect, and passage settings from the
 		// database.
 		public void load_system_settings() {
-			global::ProjectOne.RPG.System.Vehicle vehicle;
+			global::RPG.System.Vehicle vehicle;
 			switch(type) {
 			case 0:
 				vehicle = Globals.data_system.boat;

@@ -38,6 +38,7 @@ namespace ProjectOne
         public const int mapStdWidth = 544;
         public const int mapStdHeight = 416;
         public static GraphicsManagement Graphics;
+        public static int FPS => Graphics.frame_rate;
         public static Game_Actors game_actors;
         public static Game_Temp game_temp;
         /// <summary>
@@ -79,7 +80,7 @@ namespace ProjectOne
         public static global::RPG.Troop[] data_troops;
         public static global::RPG.Animation[] data_animations;
         public static List<string> data_tags = new List<string>();
-        public static ProjectOne.RPG.System data_system;
+        public static global::RPG.System data_system;
         public static Color tintColor = Color.White;
         public static GraphicsDevice Device;
         public static GraphicsDeviceManager DeviceManager;
@@ -869,9 +870,9 @@ namespace ProjectOne
             scenestocall.Clear();
         }
 
-        internal static void SpriteBatchBegin(string caller, DrawContext context, SpriteSortMode sort)
+        internal static void SpriteBatchBegin(string caller, DrawContext context, SpriteSortMode bm = SpriteSortMode.Deferred)
         {
-            SpriteBatchBegin(caller, context, sort, BlendState.AlphaBlend);
+            SpriteBatchBegin(caller, context, bm, BlendState.AlphaBlend);
         }
 
         /// <summary>

@@ -81,13 +81,13 @@ namespace ProjectOne
 		{
             try
             {
-				RPG.Command.Setup();
+				Command.Setup();
 			}
 			catch
             {
 				RPG.Preferences.instance.restore_btn_controls();
 				RPG.Preferences.instance.restore_key_controls();
-				RPG.Command.Setup();
+				Command.Setup();
 			}
 		}
 
@@ -978,10 +978,10 @@ namespace ProjectOne
 		{
 			switch (p)
 			{
-				case "2": return RPG.Command.DOWN;
-				case "4": return RPG.Command.LEFT;
-				case "6": return RPG.Command.RIGHT;
-				case "8": return RPG.Command.UP;
+				case "2": return Command.DOWN;
+				case "4": return Command.LEFT;
+				case "6": return Command.RIGHT;
+				case "8": return Command.UP;
 				default:
 					throw new NotImplementedException();
 			}

@@ -1,8 +1,6 @@
-using Common.Dependency;
 using Microsoft.Xna.Framework;
 using RPG;
-using RPG.Achievements;
-using RPG.FileTools;
+using static RPG.FileTools;
 using System;
 using System.Collections.Generic;
 using System.IO;

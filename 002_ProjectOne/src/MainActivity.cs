@@ -17,6 +17,7 @@ using Android.Gms.Ads.Interstitial;
 using Java.Lang;
 using Object = Java.Lang.Object;
 using RPG;
+using Common;
 
 namespace ProjectOne
 {

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Dependency;
 using Microsoft.Xna.Framework;
 using RPG;
-using RPG.Achievements;
-using RPG.FileTools;
+using static RPG.FileTools;
 
 namespace ProjectOne
 {

@@ -1,5 +1,5 @@
 using RPG;
-using RPG.FileTools;
+using static RPG.FileTools;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -13,11 +13,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using RPG;
-using RPG.FileTools;
+using static RPG.FileTools;
 using System.Threading;
 using System.Threading.Tasks;
 using Common;
-using Windows.Storage;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using Java.Lang;
@@ -322,7 +321,7 @@ namespace ProjectOne
         new_actions.Add(() => {
           // This deletes everything under the Personal folder, then rebuilds the menu with a
           // refreshed backup size.
-          FileManager fileManager = new FileManager_StorageFolder(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
+          FileManager fileManager = new FileManager_StorageFolder(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), false);
           fileManager.DeleteAll();
           last_backup_size = LoadSaveUtilities.get_backup_size();
           create_save_management_window();
@@ -612,7 +611,7 @@ namespace ProjectOne
       new_actions.Add(() => {
         Preferences.IsMuted = !Preferences.IsMuted;
         // The row is found by its label prefix instead of a fixed index.
-        var ii = command_window.commands.FindIndex((x)=>x.StartsWith(Vocab.silent_mode));
+        var ii = Array.FindIndex(command_window.commands, (x)=>x.StartsWith(Vocab.silent_mode));
         command_window.commands[ii] = Vocab.silent_mode + (Preferences.IsMuted ? Vocab.Yes : Vocab.No);
         Preferences.Save();
         if (Preferences.IsMuted)
@@ -626,10 +625,10 @@ namespace ProjectOne
       new_commands.Add(Vocab.lock_refresh_rate + (Preferences.instance.fastRefreshMode ? Vocab.No : Vocab.Yes));
       new_actions.Add(() => {
         Preferences.instance.fastRefreshMode = !Preferences.instance.fastRefreshMode;
-        var ii = command_window.commands.FindIndex((x)=>x.StartsWith(Vocab.lock_refresh_rate));
+        var ii = Array.FindIndex(command_window.commands, (x)=>x.StartsWith(Vocab.lock_refresh_rate));
         command_window.commands[ii] = Vocab.lock_refresh_rate + (Preferences.instance.fastRefreshMode ? Vocab.No : Vocab.Yes);
         Preferences.Save();
-        Game.Instance.IsFixedTimeStep = !Preferences.instance.fastRefreshMode;
+        Game1.Instance1.IsFixedTimeStep = !Preferences.instance.fastRefreshMode;
       });
       new_commands.Add(Vocab.keyboard);
       new_actions.Add(create_command_key_configuration);

@@ -225,14 +225,14 @@ namespace ProjectOne
 		}
 
         public static void Content_Load_Data<T>(ref T data, string filename)
-            where T : Common.IBinarizable, new()
+            where T : IBinarizable, new()
         {
             data = Globals.Content.Load_Binary<T>("Data", filename);
             loading_state += 1;
         }
 
         public static void Content_Load_Data<T>(ref T[] data_array, string filename, bool localized)
-            where T : Common.IBinarizable, new()
+            where T : IBinarizable, new()
         {
             string folder = localized ? Vocab.data_folder : "Data";
             try

@@ -1,6 +1,5 @@
 using Android.Gms.Ads;
 using Android.Provider;
-using Common.Messages;
 using Java.Security;
 using RPG;
 using System;

@@ -150,7 +150,7 @@ namespace ProjectOne
         {
         }
 
-        public virtual void Draw(int shake)
+        public virtual void Draw(int shake = 0)
         {
             if (!visible || bitmap == null) return;
             // Depth grows with z and, within one z, with y as a fraction of the back buffer

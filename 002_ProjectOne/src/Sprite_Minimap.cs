@@ -35,13 +35,13 @@ namespace ProjectOne
 
         public override void update() {
             if (!Globals.game_temp.in_battle && Globals.game_map.isOverworldMap &&
-                Globals.Input.turbo && !Globals.Input.press(Inputs.Command.CTRL) && Globals.Input.hold_time > 1) {
+                Globals.Input.turbo && !Globals.Input.press(Command.CTRL) && Globals.Input.hold_time > 1) {
                 minimap_open = !minimap_open;
                 // Resets hold_time so one long hold toggles the map only once.
                 Globals.Input.hold_time = 0;
                 Globals.Sound.play_decision();
             }
-            if (Globals.Input.click(Inputs.Command.SPACE)) {
+            if (Globals.Input.click(Command.SPACE)) {
                 minimap_open = !minimap_open;
             }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RPG;
-using My;
 
 namespace ProjectOne {
     class Spriteset_Battle {
@@ -1123,14 +1122,14 @@ namespace ProjectOne {
                 Game_Battler active_battler = (Globals.scene as Scene_Battle).active_battler;
 
                 if (texts.Length <=1) {
-                    addMessage(new GameplayMessage(text, MessageBehaviour.BalloonFollower, 2f, Window_Base.rpgBrown, active_battler.sprite));
+                    addMessage(new GameplayMessage(text, 0, 2f, Window_Base.rpgBrown, active_battler.sprite) { behaviour = MessageBehaviour.BalloonFollower });
                 }
                 else {
                     if (active_battler is Game_Enemy) {
-                        addMessage(new GameplayMessage(texts[1], MessageBehaviour.BalloonFollower, 2f, Window_Base.rpgBrown, active_battler.sprite));
+                        addMessage(new GameplayMessage(texts[1], 0, 2f, Window_Base.rpgBrown, active_battler.sprite) { behaviour = MessageBehaviour.BalloonFollower });
                     }
                     else {
-                        addMessage(new GameplayMessage(texts[0], MessageBehaviour.BalloonFollower, 2f, Window_Base.rpgBrown, active_battler.sprite));
+                        addMessage(new GameplayMessage(texts[0], 0, 2f, Window_Base.rpgBrown, active_battler.sprite) { behaviour = MessageBehaviour.BalloonFollower });
                     }
                 }
             }

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RPG;
-using RPGAssets;
 
 namespace ProjectOne
 {
@@ -47,7 +46,7 @@ namespace ProjectOne
 			// restarts.
 			if (this.text != text || this.align != align)
 			{
-				fontColor = Window_Base.normal_color;
+				fontColor = normal_color;
 				this.text = text;
 				this.align = align;
 				this.icon = icon;

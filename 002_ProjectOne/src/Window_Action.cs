@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RPG;
-using RPGAssets;
 
 namespace ProjectOne {
 	class Window_Action : Window_Command {

@@ -131,7 +131,7 @@ namespace ProjectOne
                 if (index == _index)
                 {
                     draw_scrolling_text_now(textrect.X, textrect.Y, textrect.Width, WLH,
-                                                 commands[index], padding, selected_time, 60f, 15, dex);
+                                                 commands[index], padding, selected_time, 60, 15, dex);
                     return;
                 }
                 draw_text_now(textrect.X, textrect.Y, textrect.Width, WLH,

@@ -15,6 +15,9 @@ namespace ProjectOne
 		Rectangle small_arrow_rectangle = new Rectangle(97, 64 + 1, 14, 14);
 
 		private const int MAX_LINE = 4;
+		// Standard message window: full 544-pixel width, four 24-pixel lines plus borders (288 + 128 = 416).
+		private const int WIDTH = Globals.mapStdWidth, WINDOW_SIZE = 128;
+		private static class GAME_RESOLUTION { public const int WIDTH = Globals.mapStdWidth, HEIGHT = Globals.mapStdHeight; }
 
 		private int position = 2;  //Position for the window
 		public static Texture2D dimBackground;

@@ -206,7 +206,7 @@ namespace ProjectOne
 
         private void Update_Items()
         {
-            golz_timer += Game.one_60th;
+            golz_timer += 1f / 60f;
             // The fill starts on accept, turbo, benchmark mode, or after 2 seconds. Because of the
             // !gaining_gold check, this branch runs only once, and later input falls through to
             // the hold check that sets the double rate.
@@ -445,7 +445,7 @@ namespace ProjectOne
 
         private void Update_Exp()
         {
-            this.exp_timer += Game.one_60th;
+            this.exp_timer += 1f / 60f;
             if ((Globals.Input.click(Command.ACCEPT) || Globals.Input.turbo || ApplicationUtilities.isBenchmarkRunning || exp_timer > 3) && !gaining_exp)
             {
                 this.gaining_exp = true;
@@ -505,7 +505,7 @@ namespace ProjectOne
             // Fast mode is sticky. Once it is set by a press, turbo, or benchmark mode, it lasts
             // for the rest of the phase.
             this.sdq_show_fast = this.sdq_show_fast || Globals.Input.click(Command.ACCEPT) || Globals.Input.turbo || ApplicationUtilities.isBenchmarkRunning;
-            this.sdq_timer += Game.one_60th;
+            this.sdq_timer += 1f / 60f;
             // When the next quest row would fall below the window, the list scrolls up 6 pixels
             // per frame, or 12 in fast mode. Each row is 60 pixels high.
             if ((current_sdq + 1) * 60 - yoff > this.rectangle.Height)

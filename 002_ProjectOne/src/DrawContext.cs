@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum DrawContext { Null, Screen, Menu, Map, Present, RenderTarget }
+}

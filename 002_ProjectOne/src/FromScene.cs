@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum FromScene { NotSet, Title, Map, Pause, Event }
+}

@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum MessageBehaviour { Stay, StayFade, StayFrom, StayParent, ExitTop, BalloonFollower, ThrowBounceLeft, ThrowBounceRight }
+}

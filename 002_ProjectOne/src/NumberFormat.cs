@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum NumberFormat { normal, integer, milliseconds }
+}

@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum PositionType { Absolute, Relative }
+}

@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum Scene_Type { Map, Menu, Battle, Shop }
+}

@@ -1,0 +1,4 @@
+namespace ProjectOne
+{
+    public enum Screen_Type { MenuScreen, FullScreen, FullResolution }
+}

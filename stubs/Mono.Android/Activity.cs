@@ -1,0 +1,1 @@
+namespace Android.App { public class Activity {} }
