@@ -66,6 +66,24 @@ public static class BinaryExtensions
 		return rv;
 	}
 
+	/// <summary>
+	/// A color written as its PackedValue (UInt32).
+	/// </summary>
+	public static Microsoft.Xna.Framework.Color ReadColor(this BinaryReader br)
+	{
+		return new Microsoft.Xna.Framework.Color(br.ReadUInt32());
+	}
+
+	/// <summary>
+	/// A record written straight by its binary_write (no presence flag before it).
+	/// </summary>
+	public static T ReadIBinarizable<T>(this BinaryReader br) where T : IBinarizable, new()
+	{
+		var rv = new T();
+		rv.binary_read(br);
+		return rv;
+	}
+
 	public static bool[] ReadArrayBool(this BinaryReader br)
 	{
 		// A negative count makes the array allocation throw.

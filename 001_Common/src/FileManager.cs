@@ -4,6 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Xml.Serialization;
+using Microsoft.Xna.Framework.Graphics;
 
 /// <summary>
 /// Common storage interface; subclasses map relative names onto their own back end.
@@ -63,6 +64,70 @@ Donec dolor nisl, sagittis vitae posuere a, fringilla sit amet est. Aliquam erat
 		return OpenStreamWrite(name, FileMode.Create);
 	}
 
+
+	/// <summary>
+	/// True once the store can be used; stores that can fail to open override it.
+	/// </summary>
+	public virtual bool Initialized { get { return true; } }
+
+	/// <summary>
+	/// Brackets a batch of reads and writes (a save, a restore). Folder and isolated stores stay
+	/// open, so a batch only needs the store to be ready. backup says the batch changes what the
+	/// device backs up; the system backs the save folder up on its own.
+	/// </summary>
+	public virtual void BeginStorageAccess(StorageAccessRequest request, bool backup)
+	{
+		if (!Initialized) throw new IOException("Storage is not ready for " + request);
+	}
+
+	/// <summary>
+	/// Every stream of the batch was closed by its user, so nothing is left open to release.
+	/// </summary>
+	public virtual void EndStorageAccess(StorageAccessRequest request, bool backup)
+	{
+	}
+
+	/// <summary>
+	/// Copies a file into the store. A rooted source names a file outside the store (e.g. a log).
+	/// </summary>
+	public void CopyFile(string source, string target)
+	{
+		using (Stream s1 = Path.IsPathRooted(source) ? File.OpenRead(source) : OpenStreamRead(source))
+		using (Stream s2 = CreateFile(target))
+		{
+			s1.CopyTo(s2);
+		}
+	}
+
+	/// <summary>
+	/// Deletes every file and folder of the store, leaving it empty.
+	/// </summary>
+	public abstract void DeleteAll();
+
+	/// <summary>
+	/// The whole file, or null when it does not exist.
+	/// </summary>
+	public byte[] getBytes(string name)
+	{
+		if (!FileExists(name)) return null;
+		using (var s = OpenStreamRead(name))
+		using (var ms = new MemoryStream())
+		{
+			s.CopyTo(ms);
+			return ms.ToArray();
+		}
+	}
+
+	/// <summary>
+	/// A picture saved in the store, named with or without its ".png"; null when there is none.
+	/// </summary>
+	public Texture2D LoadPng(string name, GraphicsDevice device)
+	{
+		if (!FileExists(name)) name += ".png";
+		if (!FileExists(name)) return null;
+		using (var s = OpenStreamRead(name))
+			return Texture2D.FromStream(device, s);
+	}
 
 	public abstract string[] GetDirs(string name);
 	public abstract string[] GetSubfolders(string name, bool recursive);
@@ -164,6 +229,12 @@ Donec dolor nisl, sagittis vitae posuere a, fringilla sit amet est. Aliquam erat
 				ms.Position = 0;
 				ms.CopyTo(s);
 			}
+	}
+
+	public void writeToFile(string name, byte[] bytes)
+	{
+		using (var s = OpenStreamWrite(name))
+			s.Write(bytes, 0, bytes.Length);
 	}
 
 	public void writeTextToFile(string name, string text)

@@ -196,6 +196,12 @@ public class FileManager_IsolatedStorage : FileManager
 	}
 
 
+	public override void DeleteAll()
+	{
+		foreach (var f in storage_isolated.GetFileNames()) storage_isolated.DeleteFile(f);
+		foreach (var d in storage_isolated.GetDirectoryNames()) DeleteDirectory(d);
+	}
+
 	public override void CleanUp()
 	{
 

@@ -81,7 +81,7 @@ public class FileManager_StorageFolder : FileManager
 		// Unlike the isolated-storage version, this one always searches all directory levels,
 		// whatever recursive says.
 		string[] tmp2 = System.IO.Directory.GetDirectories(rooted_base, "*", System.IO.SearchOption.AllDirectories);
-		string[] result = tmp2.Select(s => s.Remove(0, rooted_base.Length).Trim('\\')).ToArray();
+		string[] result = tmp2.Select(s => s.Remove(0, rooted_base.Length).Trim('\\', '/')).ToArray();
 		return result;
 	}
 
@@ -114,6 +114,25 @@ public class FileManager_StorageFolder : FileManager
 		return path;
 	}
 
+
+	public override bool Initialized { get { return initialized; } }
+
+	/// <summary>
+	/// Retries the base folder setup if it failed before, as CreateFile does.
+	/// </summary>
+	public override void BeginStorageAccess(StorageAccessRequest request, bool backup)
+	{
+		if (!initialized) initialize();
+		base.BeginStorageAccess(request, backup);
+	}
+
+	public override void DeleteAll()
+	{
+		var root = getWinPath("");
+		if (!Directory.Exists(root)) return;
+		foreach (var f in Directory.GetFiles(root)) File.Delete(f);
+		foreach (var d in Directory.GetDirectories(root)) Directory.Delete(d, true);
+	}
 
 	public override void CleanUp()
 	{

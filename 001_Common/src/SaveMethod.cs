@@ -7,4 +7,8 @@ public enum SaveMethod {
 	STORAGEFOLDER = 2,
 	METROSTORAGE = 3,
 	NOTSET = 4,
+	// Names used by RPG.FileTools, same numbers as the members above.
+	StorageFolder = STORAGEFOLDER,
+	IsolatedStorage = ISOLATEDSTORAGE,
+	None = NOTSET,
 }

@@ -22,9 +22,8 @@ public static class SystemPaths {
 
 	public static string CacheFolder(string gameName,bool d2) {
 		String cacheFolder = "";
-		// This uses the literal /sdcard prefix rather than the storage API. It shares the "Data"
-		// folder with ApplicationSupportFolder.
-		cacheFolder = $"/sdcard/Data/{gameName}/Data";
+		// /sdcard is the external storage; this shares the "Data" folder with ApplicationSupportFolder.
+		cacheFolder = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath,"Data",gameName,"Data");
 
 		return cacheFolder;
 	}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Interface.Lib;
 
 public abstract class ZipManager{
 
@@ -27,8 +26,8 @@ public abstract class ZipManager{
     public void extractFile(string archiveFilenameIn) {
         extractFile(archiveFilenameIn, null, null);
     }
-    public abstract void packFolders(string filename, List<string> folder_names, bool recursive);
-    public void packFolders(string filename, List<string> folder_names) {
+    public abstract void packFolders(string filename, IEnumerable<string> folder_names, bool recursive);
+    public void packFolders(string filename, IEnumerable<string> folder_names) {
         packFolders(filename,folder_names,false);
     }
 

@@ -94,7 +94,7 @@ public class ZipManager_SharpZipLib : ZipManager {
 		return true;
 	}
 
-	public override void packFolders(string filename,List<string> folder_names, bool recursive) {
+	public override void packFolders(string filename,IEnumerable<string> folder_names, bool recursive) {
 		Stream outStream = fileManager.CreateFile (filename);
 		ZipOutputStream zipStream = new ZipOutputStream (outStream);
 		// SharpZipLib levels run from 0 to 9. A low level favours speed over size.
@@ -105,7 +105,7 @@ public class ZipManager_SharpZipLib : ZipManager {
 		zipStream.Close ();
 	}
 
-	private void CompressFolders(List<string> folder_names, ZipOutputStream zipStream,bool recursive) {
+	private void CompressFolders(IEnumerable<string> folder_names, ZipOutputStream zipStream,bool recursive) {
 		foreach (string folder_name in folder_names) {
 			// Paths naming a file are added directly. Anything else is treated as a folder, and
 			// folders that do not exist add nothing.
@@ -122,7 +122,7 @@ public class ZipManager_SharpZipLib : ZipManager {
 		entryName = ZipEntry.CleanName(entryName);
 
 		ZipEntry zipEntry = new ZipEntry(entryName);
-		zipEntry.DateTime = fileManager.GetLastWriteTime (filename).LocalDateTime;
+		zipEntry.DateTime = fileManager.GetLastWriteTime (entryName).LocalDateTime;
 
 		// Must be set before PutNextEntry, which writes the entry header.
 		zipStream.UseZip64 = UseZip64.Off;

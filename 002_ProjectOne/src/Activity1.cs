@@ -410,7 +410,7 @@ namespace ProjectOne
         /// ActionDelete with a package: URI opens the system uninstall confirmation. The user still
         /// has to confirm, and any failure to start the intent is only logged.
         /// </summary>
-        public override void Uninstall(String packageName)
+        public void Uninstall(String packageName)
         {
             Common.MyDebug.WriteLine("Starting intent to delete " + packageName);
             try

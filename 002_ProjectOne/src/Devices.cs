@@ -1,5 +1,4 @@
 using Android.OS;
-using Android.Provider;
 using System;
 using Xamarin.Essentials;
 

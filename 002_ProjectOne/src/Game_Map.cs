@@ -857,20 +857,20 @@ namespace ProjectOne
 
         public void update()
         {
-            // Everything except the screen update runs only while need_refresh is set, and
-            // refresh() clears that flag first.
+            // A requested refresh (refresh() clears the flag first) also sets the followers up
+            // again; scrolling, events, vehicles and the parallax move every frame.
             if(Globals.game_map.need_refresh == true)
             {
                 this.refresh();
-                this.update_scroll();
-                this.update_events();
-                this.update_vehicles();
-                this.update_parallax();
                 foreach (Game_Follower game_Follower in Globals.game_party.followers)
                 {
                     game_Follower.setup();
                 }
             }
+            this.update_scroll();
+            this.update_events();
+            this.update_vehicles();
+            this.update_parallax();
             this.screen.update();
         }
 

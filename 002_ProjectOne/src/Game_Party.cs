@@ -367,7 +367,7 @@ namespace ProjectOne
   /// Only consumable Items lose a copy; weapons and armor are never consumed.
   /// </summary>
   public void consume_item(BaseItem item) { if (item.GetType() == typeof(Item) && ((Item)item).consumable) this.lose_item(item, 1); }
-  public bool item_can_use(BaseItem item)
+  public override bool item_can_use(BaseItem item)
   {
    if (item == null) return false;
    if (!(item is Item)) return false;

@@ -31,6 +31,8 @@ namespace ProjectOne
 		}
 
 		public virtual void initialize(){}
+		// Only the party carries items; a troop has none to use.
+		public virtual bool item_can_use(BaseItem item){ return false; }
 
 		public virtual void kill(){
 			// kill entire

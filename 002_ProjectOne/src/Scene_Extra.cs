@@ -20,7 +20,6 @@ using Common;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using Java.Lang;
-using Java.Util;
 using String = System.String;
 using Exception = System.Exception;
 using System.IO;

@@ -1,13 +1,9 @@
 using Android.Gms.Ads;
-using Android.Provider;
-using Java.Security;
 using RPG;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using Xamarin.Essentials;
-using static Android.Icu.Text.CaseMap;
-using static Xamarin.Essentials.Permissions;
 
 namespace ProjectOne
 {

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using RPG;
 using Common;
-using SongAttributes = RPG.SongAttributes;
 
 namespace ProjectOne
 {

@@ -8,14 +8,21 @@ namespace RPG
     {
         Move, Stay, Return, EnableMirror, WeaponAttack,
         WeaponDisplay, WeaponThrow, Animation, Picture, DealDamage,
-        FaceCamera, Shake, Jump, OnAllTargetParallel, OnAllTargetSerial, AnimationWave, AnimationExplosion, StartEvade, Trailing, RecPosition
+        FaceCamera, Shake, Jump, OnAllTargetParallel, OnAllTargetSerial, AnimationWave, AnimationExplosion, StartEvade, Trailing, RecPosition,
+        // Names the battle sprite uses for the kinds above.
+        ForwardMove = Move, Incants = Stay, BackMove = Return, UpAndDown = EnableMirror, WeaponDisplayUnder = WeaponAttack,
+        WeaponDisplayUpper = WeaponDisplay, Popup = Picture, OnHit = DealDamage, ExplosionWave = AnimationWave,
+        ExplosionSphere = AnimationExplosion, Evade = StartEvade, Trail = Trailing, ChangeRef = RecPosition
     }
 
     public enum EventState
     {
         Idle,
         Running,
-        Terminated
+        Terminated,
+        Original = Idle,
+        Started = Running,
+        Completed = Terminated
     }
 
     public enum SkillSpecialEffect
@@ -31,7 +38,14 @@ namespace RPG
         Party,
         TargetParty,
         EveryBody,
-        
+        Actor,
+        // Names the battle sprite uses for the places above.
+        BattleCenter = Absolute,
+        Self = Hero,
+        Targets = Target,
+        ActorGroup = Party,
+        TargetGroup = TargetParty,
+        BattleGroup = EveryBody
     }
     [Serializable]
     public class AnimationEvent : IBinarizable
@@ -152,6 +166,8 @@ namespace RPG
 
     public enum AnimationType
     {
-        Spell, Attack, Throw, Ranged, Contact, Launch, Custom, Summon, Guard
+        Spell, Attack, Throw, Ranged, Contact, Launch, Custom, Summon, Guard,
+        None,
+        ItemUsed = Throw, RangedAttack = Ranged, LaunchBullet = Launch
     }
 }

@@ -1,16 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+
 namespace RPG
 {
-	using System;
-	using System.Collections.Generic;
-	using System.IO;
-	using System.Linq;
-	using Microsoft.Xna.Framework;
-	using Microsoft.Xna.Framework.Audio;
-	using Microsoft.Xna.Framework.Content;
-	using Microsoft.Xna.Framework.Graphics;
-	using Microsoft.Xna.Framework.Input;
-	using Microsoft.Xna.Framework.Media;
-	
 	/// <summary>
 	/// Used for caching game resources.
 	/// </summary>
@@ -345,9 +345,14 @@ namespace RPG
 			catch
 			   { return default(T); }
 		}
-		public static Common.LocalDictionary LoadDictionary(string name)
+		/// <summary>
+		/// Loads a dictionary; when it cannot be loaded and a fallback (the English one) is given,
+		/// that is loaded instead.
+		/// </summary>
+		public static Common.LocalDictionary LoadDictionary(string name, string fallback = null)
 		{
-			return Content.Load_Binary<Common.LocalDictionary>("", name);
+			try { return Content.Load_Binary<Common.LocalDictionary>("", name); }
+			catch when (fallback != null) { return Content.Load_Binary<Common.LocalDictionary>("", fallback); }
 		}
 		private static SoundEffect TryLoadSound(string path)
 		{
@@ -451,6 +456,30 @@ namespace RPG
 					}
 				}
 			}
+		}
+		/// <summary>
+		/// Forgets every loaded sound, so the next play loads the files again.
+		/// </summary>
+		public static void ClearAudio()
+		{
+			SElist.Clear();
+			MElist.Clear();
+			BGMlist.Clear();
+			BGSlist.Clear();
+		}
+		/// <summary>
+		/// Releases everything cached when the game closes; initialize starts it again.
+		/// </summary>
+		public static void destroy()
+		{
+			if (Dictionaries != null)
+				foreach (var d in Dictionaries.Values) { d.Clear(); }
+			AnimatiOnes = null;
+			MC.Dispose(TextureMissing);
+			TextureMissing = null;
+			Content = null;
+			Device = null;
+			SpriteBatch = null;
 		}
 		public static void MEMCLR()
 		{

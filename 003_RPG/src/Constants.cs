@@ -150,11 +150,28 @@ namespace RPG
         #endregion
 
         public static bool developer_mode_enabled = false;
+
+        /// <summary>
+        /// Banner adverts are not shown when set.
+        /// </summary>
+        public static bool disable_advertising_banners = false;
+        /// <summary>
+        /// Set at start-up when the free edition of the game is installed on the device.
+        /// </summary>
+        public static bool has_dd1free_installed = false;
+        /// <summary>
+        /// Battle animation sheets use 192-pixel cells drawn at full scale.
+        /// </summary>
+        public static bool FullScaleAnimations = false;
+        /// <summary>
+        /// The display refresh rate can be asked; cleared once asking fails.
+        /// </summary>
+        public static bool RefreshRateAvailable = true;
     }
 
     public enum CrashPhase
     {
-        None, Startup, GamePlay, Sleep
+        None, Startup, GamePlay, Sleep, DeactivatedCrash
     }
 
     [Flags]
@@ -164,7 +181,9 @@ namespace RPG
         Gamepad = 1,
         Keyboard = 2,
         Touch = 4,
-        All = 7
+        All = 7,
+        Touchscreen = Touch,
+        Mouse = 8
     }
 
     public enum Features : byte

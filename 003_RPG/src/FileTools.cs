@@ -46,6 +46,46 @@ namespace RPG
             return new ZipManager_SharpZipLib(fm);
         }
 
+        /// <summary>
+        /// True once the save storage is ready to use.
+        /// </summary>
+        public static bool Initialized
+        {
+            get { return Saves != null && Saves.Initialized; }
+        }
+
+        private static string _gameName;
+        private static SaveMethod _method;
+
+        /// <summary>
+        /// Storage that was not ready (e.g. before a permission was granted) is set up again when
+        /// the game comes back.
+        /// </summary>
+        public static void OnGameActivated()
+        {
+            if (!Initialized && _gameName != null)
+                Init(_gameName, _method);
+        }
+
+        /// <summary>
+        /// Lets the storage back ends release what they hold while the game is in the background.
+        /// </summary>
+        public static void OnGameDeactivated()
+        {
+            if (Saves != null) Saves.CleanUp();
+            if (Content != null) Content.CleanUp();
+        }
+
+        public static void destroy()
+        {
+            Saves = null;
+            Content = null;
+            ZipSaves = null;
+            ZipContent = null;
+            OldFM = null;
+            ZipOld = null;
+        }
+
         public static void Init(string gameName)
         {
             // Storage folders are the default save method.
@@ -54,6 +94,8 @@ namespace RPG
 
         public static void Init(string gameName, SaveMethod defaultMethod)
         {
+            _gameName = gameName;
+            _method = defaultMethod;
             switch (defaultMethod)
             {
                 case SaveMethod.IsolatedStorage:

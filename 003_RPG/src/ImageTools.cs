@@ -1,10 +1,10 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
 namespace RPG
 {
-	using System;
-	using System.Collections.Generic;
-	using Microsoft.Xna.Framework;
-	using Microsoft.Xna.Framework.Graphics;
-
 	public static class ImageTools
 	{
 		public static bool isModifyHueSupported { get { return isTextureGetDataSupported && isTextureSetDataSupported; } }

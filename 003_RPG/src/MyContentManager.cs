@@ -1,11 +1,11 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
+
 namespace RPG
 {
-	using System;
-	using System.IO;
-	using Microsoft.Xna.Framework.Content;
-	using Microsoft.Xna.Framework.Graphics;
-	using Microsoft.Xna.Framework.Media;
-
 	public class MyContentManager : ContentManager
 	{
 		private bool disposed = false;
@@ -110,9 +110,9 @@ namespace RPG
 		/// <summary>
 		/// ... Follow Mono Game
 		/// https://github.com/mono/MonoGame/blob/2a64566e87fb14ef7e1fcf6be93fe78314085cdb/MonoGame.Framework/Content/ContentManager.cs
-		/// public override Stream OpenStream(string assetName) ...
+		/// protected override Stream OpenStream(string assetName) ...
 		/// </summary>
-		public override Stream OpenStream(string assetName)
+		protected override Stream OpenStream(string assetName)
 		{
 			// Search in Cloud Sync
 			string filename = assetName;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Text;
 using Microsoft.Xna.Framework.Input;
 
 using Microsoft.Xna.Framework;
@@ -75,7 +76,7 @@ namespace RPG
         /// </summary>
         public static string CultureToSupportedCulture()
         {
-            var c = System.Globalization.CultureInfo.CurrentCulture;
+            var c = global::System.Globalization.CultureInfo.CurrentCulture;
             string n = c.Name;
             if (n.StartsWith("it"))
                 return "ita";
@@ -246,13 +247,33 @@ namespace RPG
         {
             get { return 0f; }
         }
+
+        /// <summary>
+        /// The device's own input scale (from its screen density); the chosen inputScaleX scales it.
+        /// </summary>
+        public static float PlatformInputScale
+        {
+            get { return _baseInputScale; }
+            set { baseInputScale = value; }
+        }
+
+        /// <summary>
+        /// Drops the loaded preferences when the game closes; Load reads them again.
+        /// </summary>
+        public static void Destroy()
+        {
+            _instance = null;
+        }
     }
 
     public enum TouchMode
     {
         OnScreen,
         TwoFingers,
-        OneFinger
+        OneFinger,
+        Buttons,
+        Fixed = OnScreen,
+        Default = OnScreen
     }
 
     public class AccountPreferences : IBinarizable
@@ -280,6 +301,16 @@ namespace RPG
         public TouchMode touchMode = TouchMode.TwoFingers;
 
         public bool showChangeLog = true;
+
+        /// <summary>
+        /// True drops the fixed 60 FPS timestep.
+        /// </summary>
+        public bool fastRefreshMode;
+
+        /// <summary>
+        /// True when the chosen language is the one detected from the device culture.
+        /// </summary>
+        public bool favored_language_autodetect;
 
         public Dictionary<string, Keys> KKeys;
 
@@ -372,6 +403,8 @@ namespace RPG
             bw.Write((int)touchMode);
 
             bw.Write(showChangeLog);
+            bw.Write(fastRefreshMode);
+            bw.Write(favored_language_autodetect);
 
             bw.Flush();
         }
@@ -425,6 +458,10 @@ namespace RPG
                     touchMode = (TouchMode)br.ReadInt32();
                 if (!br.IsEOF())
                     showChangeLog = br.ReadBoolean();
+                if (!br.IsEOF())
+                    fastRefreshMode = br.ReadBoolean();
+                if (!br.IsEOF())
+                    favored_language_autodetect = br.ReadBoolean();
             }
             catch
             {
@@ -469,13 +506,31 @@ namespace RPG
         /// <summary>
         /// Copies the given bindings; names not in DefaultBtns will shift the saved layout.
         /// </summary>
-        public void set_new_btn_controls(Dictionary<String, Buttons> temp_commands)
+        public Dictionary<String, Buttons> new_btn_controls
         {
-            Btns = new Dictionary<string, Buttons>();
-            foreach (var name in temp_commands.Keys)
+            set
             {
-                Btns[name] = temp_commands[name];
+                Btns = new Dictionary<string, Buttons>();
+                foreach (var name in value.Keys)
+                {
+                    Btns[name] = value[name];
+                }
             }
+        }
+
+        public Dictionary<string, Keys> new_key_controls
+        {
+            set { KKeys = new Dictionary<string, Keys>(value); }
+        }
+
+        /// <summary>
+        /// Adds the settings that matter when reading a crash report.
+        /// </summary>
+        public void AppendCrashInfos(StringBuilder sb)
+        {
+            sb.AppendLine("Preferences:");
+            sb.AppendLine(String.Format("Lang:{0} Res:{1}x{2} Full:{3} Touch:{4} Muted:{5} Fast:{6}",
+                favored_language, resX, resY, fullscreen, touchMode, _isMuted, fastRefreshMode));
         }
     }
 }

@@ -29,6 +29,23 @@ namespace Common {
 			frames = 0;
 		}
 
+		/// <summary>
+		/// Local time now, in DateTime ticks; the system clock is refreshed first so a save is
+		/// stamped with the current time.
+		/// </summary>
+		public static long getSystemTicks() {
+			_systemClock.Update();
+			return _systemClock.Now.Ticks;
+		}
+
+		public static string getDateString(long ticks) {
+			return new DateTime(ticks).ToShortDateString();
+		}
+
+		public static string getTimeString(long ticks) {
+			return new DateTime(ticks).ToShortTimeString();
+		}
+
 	}
 
 
@@ -127,6 +144,20 @@ namespace Common {
 
 	public static class ExceptionSupport {
 		public static Action<object> UncaughtTaskExceptionHandler;
+		/// <summary>
+		/// The activity that shows exceptions to the player.
+		/// </summary>
+		public static Android.App.Activity Activity;
+
+		/// <summary>
+		/// Logs the exception and, once an activity is set, tells the player with a toast.
+		/// </summary>
+		public static void ShowException(Exception e) {
+			MyDebug.WriteLine(e);
+			if (Activity != null)
+				Android.Widget.Toast.MakeText(Activity, e.GetType().Name + ": " + e.Message, Android.Widget.ToastLength.Long).Show();
+		}
+
 		public static void ReportAndExit(Task task)
 	    {
 	        // Returning true marks every inner exception handled, so nothing is rethrown. With no
@@ -154,6 +185,15 @@ namespace Common {
 	}
 
 	public static class TaskSupport {
+		/// <summary>
+		/// Faulted tasks passed to HandleExceptions are shown rather than dropped, unless a handler
+		/// is already set.
+		/// </summary>
+		public static void initialize() {
+			if (ExceptionSupport.UncaughtTaskExceptionHandler == null)
+				ExceptionSupport.UncaughtTaskExceptionHandler = e => ExceptionSupport.ShowException(e as Exception ?? new Exception(Convert.ToString(e)));
+		}
+
 		public static void Sleep(int millisecond) {
 			System.Threading.Thread.Sleep(millisecond);
 		}

@@ -43,6 +43,11 @@ namespace BaseGameUtils
 		private static int RC_SIGN_IN = 9001;
 		private bool signing_in = false;
 
+		// The game view that the activity shows; OnSignInSucceeded hands it to Play Games for its pop-ups.
+		private View content_view;
+		public override void SetContentView(View view) { content_view = view; base.SetContentView(view); }
+		protected View getContentView() { return content_view; }
+
 
 		protected override void OnStart()
         {
