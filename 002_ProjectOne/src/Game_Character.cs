@@ -370,6 +370,11 @@ namespace ProjectOne
             }
         }
 
+        /// <summary>
+        /// Sprite z: 60 below characters (and tile graphics), 100 at their level, 199 above them.
+        /// Sprite.Draw uses (z + y / screen height) / 200 as layer depth, and MonoGame does not draw
+        /// a depth above 1, so 199 is the highest z a character can have and still show.
+        /// </summary>
         public virtual int screen_z
         {
             get
@@ -377,7 +382,7 @@ namespace ProjectOne
                 if (overrideZ > 0)
                     return overrideZ;
                 if (priority_type == 2)
-                    return 200;
+                    return 199;
                 if (priority_type == 0 || tile_id > 0)
                     return 60;
                 return 100;

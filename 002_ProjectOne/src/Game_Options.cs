@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Media;
 
 namespace ProjectOne
 {
@@ -37,7 +36,7 @@ namespace ProjectOne
         /// </summary>
         public string cursor_name = "Pointer";
         /// <summary>
-        /// Music (BGM, BGS) and sound effect volumes, 0 to 100.
+        /// Music and sound volumes, 0 to 100.
         /// </summary>
         public int bgm_volume = 100;
         public int se_volume = 100;
@@ -54,10 +53,15 @@ namespace ProjectOne
             Globals.LoadFont();
         }
 
+        /// <summary>
+        /// Music (BGM, ME) through the sound manager, which also changes the song playing; sound
+        /// effects and the BGS through MonoGame's master volume.
+        /// </summary>
         public void applyVolumes()
         {
-            MediaPlayer.Volume = MathHelper.Clamp(bgm_volume, 0, 100) / 100f;
             SoundEffect.MasterVolume = MathHelper.Clamp(se_volume, 0, 100) / 100f;
+            if (Globals.Sound != null)
+                Globals.Sound.music_volume = MathHelper.Clamp(bgm_volume, 0, 100) / 100f;
         }
 
         public void binary_write(BinaryWriter bw)

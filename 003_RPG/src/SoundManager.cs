@@ -10,20 +10,26 @@ namespace RPG
 	/// Plays the game's audio through MonoGame: BGM and ME share the MediaPlayer (an ME replaces
 	/// the BGM, which restarts when the ME ends), the BGS is one looped SoundEffectInstance, SEs are
 	/// one-shot instances. Files come from Cache; a missing or unplayable file plays nothing.
-	/// Volumes are 0–100 scaled by music_volume/sound_volume (0–1, set from the options); pitch 100
-	/// is normal, 50 an octave down, 150 half an octave up. Nothing plays while Preferences mute.
+	/// Volumes are 0–100, scaled by music_volume for the music and by SoundEffect.MasterVolume for
+	/// the rest (both set from the options); pitch 100 is normal, 50 an octave down, 150 half an
+	/// octave up. Nothing plays while Preferences mute.
 	/// </summary>
 	public class SoundManager
 	{
-		public float music_volume = 1f;
-		public float sound_volume = 1f;
+		float _music_volume = 1f;
+		/// <summary>The options' music volume, 0–1; the playing song follows a change at once.</summary>
+		public float music_volume
+		{
+			get { return _music_volume; }
+			set { _music_volume = value; if (current_song != null && music_fade <= 0) MediaPlayer.Volume = value * song_level; }
+		}
 		/// <summary>The BGM playing, or to restart after an ME; null once stopped or faded.</summary>
 		public BGM LastBGM;
 		public BGS LastBGS;
 
 		ME current_me;
 		Song current_song;
-		float song_volume, bgs_volume;
+		float song_level, bgs_volume;
 		SoundEffectInstance bgs_instance;
 		List<SoundEffectInstance> se_instances = new List<SoundEffectInstance>();
 		/// <summary>System sounds kept loaded here, as Cache releases what a scene leaves unused.</summary>
@@ -72,8 +78,8 @@ namespace RPG
 
 		void set_song_volume(int volume)
 		{
-			song_volume = music_volume * MathHelper.Clamp(volume / 100f, 0f, 1f);
-			MediaPlayer.Volume = song_volume;
+			song_level = MathHelper.Clamp(volume / 100f, 0f, 1f);
+			MediaPlayer.Volume = _music_volume * song_level;
 		}
 
 		void stop_song()
@@ -215,7 +221,7 @@ namespace RPG
 			catch (Exception e) { report(e, effect.Name); return null; }
 		}
 
-		float volume_of(int volume) { return sound_volume * MathHelper.Clamp(volume / 100f, 0f, 1f); }
+		static float volume_of(int volume) { return MathHelper.Clamp(volume / 100f, 0f, 1f); }
 
 		void play_system(string name)
 		{
@@ -262,7 +268,7 @@ namespace RPG
 			{
 				music_fade -= elapsed;
 				if (music_fade <= 0) stop_song();
-				else MediaPlayer.Volume = song_volume * music_fade / music_fade_time;
+				else MediaPlayer.Volume = _music_volume * song_level * music_fade / music_fade_time;
 			}
 			if (bgs_fade > 0)
 			{
