@@ -63,6 +63,8 @@ namespace ProjectOne
             graphics.PreferMultiSampling = false;
             graphics.SynchronizeWithVerticalRetrace = false;
             graphics.SupportedOrientations = DisplayOrientation.LandscapeLeft | DisplayOrientation.LandscapeRight;
+            // Full screen keeps the display mode, as on Android; DesktopGL would otherwise switch it.
+            graphics.HardwareModeSwitch = false;
             graphics.IsFullScreen = true;
             graphics.ApplyChanges ();
         }

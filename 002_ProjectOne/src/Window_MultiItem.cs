@@ -32,7 +32,7 @@ namespace ProjectOne
                 return false;
             switch (itemType)
             {
-                case 0: return item is Item && key_item((Item)item) == false;
+                case 0: return item is Item && !key_item((Item)item);
                 case 1: return item is Weapon;
                 case 2: return item is Armor;
                 case 3: return item is Item && key_item((Item)item);
