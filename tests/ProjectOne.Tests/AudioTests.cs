@@ -11,15 +11,16 @@ namespace ProjectOne.Tests
 	/// manager still knows what should be playing. Runs without a window or a sound card (the
 	/// missing files fail before any device is touched); with ALSOFT_DRIVERS=null it runs the same.
 	/// </summary>
+	[Collection("Globals")]
 	public class AudioTests
 	{
 		static SoundManager NewSound()
 		{
 			Cache.Content ??= new MyContentManager(new GameServiceContainer(), "Content", false);
-			Cache.SElist ??= new SDictionary<string, Resource>();
-			Cache.MElist ??= new SDictionary<string, Resource>();
-			Cache.BGMlist ??= new SDictionary<string, Resource>();
-			Cache.BGSlist ??= new SDictionary<string, Resource>();
+			Cache.SElist ??= new SDictionary<string, RPG.Resource>();
+			Cache.MElist ??= new SDictionary<string, RPG.Resource>();
+			Cache.BGMlist ??= new SDictionary<string, RPG.Resource>();
+			Cache.BGSlist ??= new SDictionary<string, RPG.Resource>();
 			return AudioFile.Sound = new SoundManager();
 		}
 

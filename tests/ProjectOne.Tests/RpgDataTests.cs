@@ -10,6 +10,7 @@ namespace ProjectOne.Tests
 	/// The game-data layout: records written with binary_write come back through the content
 	/// loader (MyContentManager / XnaExtensions reading Content/&lt;asset&gt;.bin) and Cache.Map.
 	/// </summary>
+	[Collection("Globals")]
 	public class RpgDataTests
 	{
 		static readonly MyContentManager content = new MyContentManager(new GameServiceContainer(), "Content", false);
