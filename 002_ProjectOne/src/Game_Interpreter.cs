@@ -1164,10 +1164,10 @@ namespace ProjectOne
         public bool command_413(params object[] paramList)
         {
             // インデントの位置を現在行のインデントと等しくなるまで戻す
-            while (list[index].indent != indent)
+            do
             {
                 index--;
-            }
+            } while (list[index].indent != indent);
             return true;
         }
         //ループを抜ける

@@ -466,12 +466,13 @@ namespace ProjectOne
         /// FullResolution scenes: the overlays (frozen dim, post_draw, floating windows) are
         /// rendered first into BufferToTarget, cleared transparent. The scene is then drawn
         /// straight to the backbuffer, and the buffer is blended over it. Other scenes draw into
-        /// BufferToTarget, or into the backbuffer when there is no buffer.
+        /// BufferToTarget, or into the backbuffer when there is no buffer (as FullResolution
+        /// scenes do too while buffered scaling is off).
         /// </summary>
         internal static void Draw()
         {
             if (scene == null) return;
-            if (scene.screen_type == Screen_Type.FullResolution)
+            if (scene.screen_type == Screen_Type.FullResolution && BufferToTarget != null)
             {
                 Graphics.SetRenderTarget(BufferToTarget);
                 Device.Clear(Color.Transparent);

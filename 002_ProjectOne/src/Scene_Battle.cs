@@ -295,13 +295,15 @@ namespace ProjectOne
                     w.visible = w == window || (w == actor_command_window && window != party_command_window && window != null);
                 }
             guard_window.visible = phase == Phase.Guard;
-            help_window.visible = window == skill_window || window == item_window || phase == Phase.TargetEnemy || phase == Phase.TargetActor;
+            // The skill and item windows are made on first use, so null is not one of them.
+            bool list = window != null && (window == skill_window || window == item_window);
+            help_window.visible = list || phase == Phase.TargetEnemy || phase == Phase.TargetActor;
             enemy_window.active = phase == Phase.TargetEnemy;
             status_window.active = phase == Phase.TargetActor;
             if (phase != Phase.TargetActor)
             {
                 status_window.only_dead = false;
-                status_window.index = phase == Phase.ActorCommand || window == skill_window || window == item_window || phase == Phase.Guard ? actor_index : -1;
+                status_window.index = phase == Phase.ActorCommand || list || phase == Phase.Guard ? actor_index : -1;
             }
         }
 

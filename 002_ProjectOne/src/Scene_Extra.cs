@@ -133,9 +133,11 @@ namespace ProjectOne
       info_window.visible = false;
       info_window.Dispose();
       info_window = null;
-      // The close callback runs once and is then cleared, so a later close cannot repeat it.
-      if (info_window_closed != null) info_window_closed();
+      // The close callback is cleared before it runs, so a later close cannot repeat it and a
+      // window the callback opens keeps its own callback.
+      var closed = info_window_closed;
       info_window_closed = null;
+      if (closed != null) closed();
     }
 
     void refresh_data_variablse()

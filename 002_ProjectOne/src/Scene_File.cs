@@ -482,7 +482,12 @@ namespace ProjectOne
         public override void draw()
         {
             base.draw();
-            if (message_window != null && message_window.visible) { message_window.Draw(); }
+            if (message_window != null && message_window.visible)
+            {
+                Globals.SpriteBatchBegin("Scene_File.draw", DrawContext.Menu, Microsoft.Xna.Framework.Graphics.SpriteSortMode.FrontToBack);
+                message_window.Draw();
+                Globals.SpriteBatch.End();
+            }
         }
 
         protected override void DrawBackTex()

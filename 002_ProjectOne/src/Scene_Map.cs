@@ -17,7 +17,6 @@ namespace ProjectOne
     {
         internal Spriteset_Map spriteset;
         internal Window_Message message_window;
-        Spriteset_Weather weather;
         List<GameplayMessage> gpMessages = new List<GameplayMessage>();
 
         Window_Action menu_window;
@@ -37,7 +36,6 @@ namespace ProjectOne
         {
             Globals.game_map.refresh();
             spriteset = new Spriteset_Map();
-            weather = new Spriteset_Weather();
             message_window = new Window_Message();
             base.start();
         }
@@ -46,7 +44,6 @@ namespace ProjectOne
         {
             if (spriteset != null) spriteset.Dispose();
             spriteset = null;
-            weather.dispose();
             gpMessages.Clear();
             base.terminate();
         }
@@ -108,22 +105,11 @@ namespace ProjectOne
             Globals.AutolightSettings.Refresh();
             spriteset.update();
             spriteset.refresh_lightmaps();
-            update_weather();
             for (int i = 0; i < gpMessages.Count; i++)
             {
                 gpMessages[i].Update(1 / 60f);
                 if (!gpMessages[i].isAlive) gpMessages.RemoveAt(i--);
             }
-        }
-
-        void update_weather()
-        {
-            var screen = Globals.game_map.screen;
-            weather.type = screen.weather_type;
-            weather.max = (int)screen.weather_max;
-            weather.ox = Globals.game_map.display_x / 8;
-            weather.oy = Globals.game_map.display_y / 8;
-            weather.update();
         }
 
         void update_transfer_player()
@@ -302,6 +288,8 @@ namespace ProjectOne
 
         internal void pre_Draw()
         {
+            // The screen tone (223) tints the tiles and every sprite through Globals.tintColor.
+            Globals.tintColor = new Color(Globals.game_map.screen.tone.toAlphaMultiplyColor());
             if (spriteset != null) spriteset.pre_draw();
         }
 
@@ -316,7 +304,6 @@ namespace ProjectOne
             if (spriteset.has_parallax) spriteset.DrawParallax(false);
             Globals.SpriteBatchBegin("Scene_Map.draw", DrawContext.Map, SpriteSortMode.FrontToBack);
             spriteset.draw(shake);
-            weather.draw();
             foreach (var message in gpMessages) message.Draw();
             draw_screen_effects();
             Globals.SpriteBatch.End();

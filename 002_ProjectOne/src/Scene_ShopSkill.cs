@@ -226,8 +226,8 @@ namespace ProjectOne
                     price = ((RPG.Skill)item).price;
 
                 // 999 is treated as the stack cap, and selling at the cap buzzes the same way as
-                // not having enough gold.
-                if (item == null || price > Globals.game_party.gold || number == 999)
+                // not having enough gold, or tokens for a skill with a token cost.
+                if (item == null || (item is RPG.Skill && item.tokens > 0 ? item.tokens > Globals.game_party.tokens : price > Globals.game_party.gold) || number == 999)
                 {
                     Globals.Sound.play_buzzer();
                 }
@@ -321,7 +321,11 @@ namespace ProjectOne
             Globals.Sound.play_shop();
             confirm_window.active = false;
             confirm_window.visible = false;
-            Globals.game_party.lose_gold(price);
+            // Paid as confirmed: in tokens when the skill has a token cost, otherwise in gold.
+            if (item is RPG.Skill && item.tokens > 0)
+                Globals.game_party.tokens -= item.tokens;
+            else
+                Globals.game_party.lose_gold(price);
 
             // Every party member who can acquire the skill gets it, not only the four shown in the
             // status window.

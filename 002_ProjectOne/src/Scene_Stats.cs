@@ -113,7 +113,7 @@ namespace ProjectOne
 
             // An index at or beyond the actor count shows the party name instead of one actor's
             // name.
-            String actor_name = Vocab.PartyName;
+            String actor_name = Globals.game_party.name;
             if (stats_window.actor_index < Globals.game_party.actors.Count)
                 actor_name = Globals.game_party.actor(actor_index).loc_name;
 

@@ -39,6 +39,7 @@ namespace ProjectOne
             create_characters();
             create_shadow();
             create_pictures();
+            create_weather();
             create_timer();
             // Pins come from events named "MAP" plus an area number, e.g. "MAP12" gives area 12. A
             // non-numeric suffix throws in int.Parse, and a number past the unlocks array throws
@@ -277,8 +278,6 @@ namespace ProjectOne
         }
         public void Dispose()
         {
-            // The weather is never created by the constructor and dispose_weather does nothing, so
-            // no weather sprites are released here.
             dispose_tilemap();
             dispose_parallax();
             dispose_characters();
@@ -307,6 +306,7 @@ namespace ProjectOne
         }
         public void dispose_weather()
         {
+            weather.dispose();
         }
         public void dispose_pictures()
         {
@@ -441,6 +441,12 @@ namespace ProjectOne
 
         public void update_weather()
         {
+            // Rain, storm or snow as the map screen sets it (event command 236), drifting with the map.
+            weather.type = Globals.game_map.screen.weather_type;
+            weather.max = (int)Globals.game_map.screen.weather_max;
+            weather.ox = Globals.game_map.display_x / 8;
+            weather.oy = Globals.game_map.display_y / 8;
+            weather.update();
         }
 
         public void update_pictures()
@@ -492,6 +498,7 @@ namespace ProjectOne
             // The light pass is drawn after the characters so lighting covers them, and before the
             // pictures so pictures stay unlit.
             tilemap.DrawLight();
+            if (!Globals.game_temp.in_battle) weather.draw();
 
             // draw pictures (not in battle)
             if (!Globals.game_temp.in_battle)

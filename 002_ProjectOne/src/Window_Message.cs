@@ -112,7 +112,7 @@ namespace ProjectOne
 				{
 					this.input_choice();
 				}
-				else if (Globals.game_message.num_input_variable_id > 0)
+				else if (Globals.game_message.num_input_variable_id > 0 && number_text != null)
 				{
 					this.start_number_input();
 				}
@@ -822,8 +822,33 @@ namespace ProjectOne
 			this.text = null;
 		}
 
+		TextToDraw number_text;
+		/// <summary>
+		/// Called when the text is out, then every frame: the number shows on the line after the
+		/// text; numpad digits shift in, UP/DOWN add or take one, ACCEPT enters it.
+		/// </summary>
 		void start_number_input()
 		{
+			int digits = Globals.game_message.num_input_digits_max, n, max = (int)Math.Pow(10, digits);
+			if (number_text == null)
+			{
+				textToDraw.Add(number_text = this.make_ttd(0, this.get_line_y(Globals.game_message.texts.Count), WLH, new string('0', digits)));
+				return;
+			}
+			Int32.TryParse(number_text.text, out n);
+			int key = Globals.Input.keyNumClick();
+			if (key >= 0) n = (n * 10 + key) % max;
+			else if (Globals.Input.multiclick(Command.UP)) n = (n + 1) % max;
+			else if (Globals.Input.multiclick(Command.DOWN)) n = (n + max - 1) % max;
+			else if (Globals.Input.click(Command.ACCEPT))
+			{
+				Globals.Sound.play_decision();
+				number_input_done(number_text.text);
+				number_text = null;
+				this.terminate_message();
+				return;
+			}
+			number_text.text = n.ToString().PadLeft(digits, '0');
 		}
 
 		void number_input_done(string s)

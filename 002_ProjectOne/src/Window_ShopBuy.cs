@@ -46,16 +46,20 @@ namespace ProjectOne
             item_max = data.Count;
             if (index >= item_max)
                 index = item_max - 1;
+            // A new list asks the scene for a new status preview (the skill shop's panel has none
+            // until then).
+            changed = true;
             create_contents();
         }
 
         /// <summary>
-        /// Goods are shown enabled when the party can pay for them and, for items, holds fewer
-        /// than the 999 cap; a skill also needs a member who can still acquire it.
+        /// Goods are shown enabled when the party can pay for them (in tokens for a skill with a
+        /// token cost) and, for items, holds fewer than the 999 cap; a skill also needs a member
+        /// who can still acquire it.
         /// </summary>
         public bool enable(BaseItem item)
         {
-            if (price_of(item) > Globals.game_party.gold)
+            if (item is Skill && item.tokens > 0 ? item.tokens > Globals.game_party.tokens : price_of(item) > Globals.game_party.gold)
                 return false;
             if (item is Skill)
                 return Globals.game_party.members().Any(a => ((Game_Actor)a).skill_can_acquire((Skill)item));

@@ -46,7 +46,7 @@ namespace ProjectOne
             if (!active || index < 0 || index >= item_max)
                 return;
             Game_Actor actor = Globals.game_party.actor(index);
-            int move = Globals.Input.multiclick(Command.RIGHT) ? 1 : Globals.Input.multiclick(Command.LEFT) ? -1 : 0;
+            int move = Globals.Input.click(Command.RIGHT) ? 1 : Globals.Input.click(Command.LEFT) ? -1 : 0;
             if (move != 0)
             {
                 if (actor.position + move < 0 || actor.position + move > 2)

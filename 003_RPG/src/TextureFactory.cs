@@ -64,9 +64,11 @@ namespace RPG
                 preferredFormat = SurfaceFormat.Color;
 
             MC.preRegister();
+            // A count of 1 means no multisampling (as in XNA); MonoGame would make a one-sample
+            // buffer whose drawing never reaches the texture.
             var rv = new RenderTarget2D(graphicsDevice, width, height,
                 mipMap, preferredFormat, preferredDepthFormat,
-                preferredMultiSampleCount, usage);
+                preferredMultiSampleCount > 1 ? preferredMultiSampleCount : 0, usage);
             rv.Name = from;
             RPG.MC.register(rv, from);
             return rv;
