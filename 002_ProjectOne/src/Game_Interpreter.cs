@@ -2011,7 +2011,7 @@ namespace ProjectOne
                 (int)paramList[1],  // 開始原点
                 x,      // x座標
                 y,      // y座標
-                (int)paramList[6],  // 拡大率 x
+                (int)paramList[5],  // 拡大率 x
                 (int)paramList[6],  // 拡大率 Y
                 (int)paramList[7],  // 不透明度
                 (int)paramList[8],  // 移動時間

@@ -120,8 +120,9 @@ namespace ProjectOne
         }
 
         /// <summary>
-        /// A zero duration applies the tone at once; otherwise update_tone eases toward it over
-        /// that many frames.
+        /// A zero duration applies a copy of the tone at once (update_tone changes this.tone in
+        /// place, which must not reach the command's tone); otherwise update_tone eases toward it
+        /// over that many frames.
         /// </summary>
         public void start_tone_change(MyTone tone, int duration)
         {
@@ -129,7 +130,7 @@ namespace ProjectOne
             tone_duration = duration;
             if (tone_duration == 0)
             {
-                this.tone = tone_target;
+                this.tone = new MyTone(tone.red, tone.green, tone.blue, tone.gray);
             }
         }
 

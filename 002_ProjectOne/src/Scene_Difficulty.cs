@@ -61,15 +61,15 @@ namespace ProjectOne
             // The stack is cleared before pushing the map, so nothing is left under the new game.
             Globals.clear_stack();
             Globals.scene_stack_push(new Scene_Map());
-            // The map scene is updated once before autoplay so its first frame is in place while
-            // the music fades.
+            // The map scene is updated once so its first frame is in place while the music fades;
+            // the map's own music starts once the old one is stopped.
             Globals.scene.Update();
-            Globals.game_map.autoplay();
             RPG.BGM.fade(1500);
             command_window.close();
             Globals.Graphics.wait(40);
             Globals.Graphics.frame_count = 0;
             Globals.Sound.stop_BGM();
+            Globals.game_map.autoplay();
             // Stamps the version on the new game's variables after the map is set up.
             Globals.game_variables.game_version = 3820;
         }

@@ -253,7 +253,6 @@ namespace ProjectOne
             // The map scene is updated and pre-drawn once before fading in, so the first visible
             // frame is already rendered.
             Globals.scene.Update();
-            Globals.game_map.autoplay();
             ((Scene_Map)Globals.scene).pre_Draw();
 
             if (Globals.IsTrial)
@@ -261,6 +260,7 @@ namespace ProjectOne
 
             Globals.Graphics.frame_count = 0;
             Globals.Sound.stop_BGM();
+            Globals.game_map.autoplay();
             Globals.game_variables.game_version = 3820;
             Globals.Graphics.fadein(20);
         }

@@ -4,8 +4,6 @@
 namespace AndroidHost {
 	static class Program {
 		static void Main() {
-			// The device's touch screen is this machine's mouse: a left click is a touch.
-			Microsoft.Xna.Framework.Input.Touch.TouchPanel.EnableMouseTouchPoint = true;
 			var activity = new ProjectOne.Activity1();
 			activity.PerformCreate(null);
 			activity.PerformPause();

@@ -92,9 +92,11 @@ namespace ProjectOne.Tests
 			};
 			map.events[1] = new Event { id = 1, name = "Innkeeper", x = 5, y = 6, pages = new[] { page } };
 			Save("Maps/9/Map901", one: map);
+			var game_content = Cache.Content;
 			Cache.Content = content;
-
-			Map loaded = Cache.Map(901);
+			Map loaded;
+			try { loaded = Cache.Map(901); }
+			finally { Cache.Content = game_content; }
 			Assert.NotNull(loaded);
 			Assert.Equal(1552, loaded.getValue(3, 4, 1));
 			Assert.Equal(0, loaded.getValue(30, 4, 1));

@@ -47,6 +47,8 @@ namespace MakeContent
 				title_bgm = new BGM { name = "Theme" },
 				battle_end_me = new ME { name = "Fanfare" },
 				gameover_me = new ME { name = "Fanfare", pitch = 80 },
+				// The airship waits on the overworld road (it lands on any tile but the walls).
+				airship = new RPG.System.Vehicle { character_name = "Objects", character_index = 4, bgm = new BGM { name = "Theme", pitch = 120 }, start_map_id = 444, start_x = 8, start_y = 4 },
 			};
 		}
 

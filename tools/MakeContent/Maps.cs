@@ -119,13 +119,16 @@ namespace MakeContent
 						lose => lose.Add(314, 0).Say("People", 3, "Ouch. I patched you up.")),
 					no => no.Say("People", 3, "Come back when you are ready."))));
 
-			// 8. Painter: screen tone, weather, pictures, flash, shake and waits.
+			// 8. Painter: screen tone, weather, pictures (show, move, rotate, tone, erase), flash,
+			//    shake and waits.
 			Add(map, 8, "Painter", 8, 10, Page("People", 4, 0, new Script()
 				.Say("People", 4, "Watch the sky!")
 				.Add(223, new MyTone(-68, -68, 0, 68), 30, true)
 				.Add(236, 1, 5, 30, false)
 				.Add(231, 1, "Sign", 1, 0, 272, 208, 100, 100, 255, 0)
-				.Add(232, 1, 1, 0, 272, 160, 0, 150, 200, 40, 0, false)
+				.Add(232, 1, 1, 0, 272, 160, 150, 150, 200, 0, 40, false)
+				.Add(233, 1, 8)
+				.Add(234, 1, new MyTone(68, 0, -68, 0), 40, false)
 				.Add(230, 60)
 				.Add(224, new MyColor(255, 255, 255, 170), 20, true)
 				.Add(225, 5, 5, 20, true)
@@ -151,8 +154,11 @@ namespace MakeContent
 			Add(map, 13, "SOURCE COSINE 4", 16, 12, Page("Objects", 3, 0, new Script()
 				.Say("", 0, "A lamp. Turn the daylight off?")
 				.Choice(new[] { "Dark", "Light" },
-					dark => dark.Add(355, "#XNA Autolight DCOLOR 20 20 60 220").Add(655, "#XNA Autolight ON"),
+					dark => dark.Add(355, "#XNA Autolight DCOLOR 20 20 60 220").Add(655, "#XNA Autolight LCOLOR 255 230 170 255")
+						.Add(655, "#XNA Autolight ON"),
 					light => light.Add(355, "#XNA Autolight OFF"))));
+			// 14. Crate: an "OBSTACLE" event, a wall for the lamp's light to cast a shadow from.
+			Add(map, 14, "OBSTACLE", 14, 13, Page("Objects", 2, 0, new Script()));
 
 			// 10. East gate: stepping on it moves the party to the overworld.
 			Add(map, 10, "Gate", 18, 7, Page("", 0, 1, new Script()
@@ -182,7 +188,8 @@ namespace MakeContent
 			map.encounter_step = 20;
 			for (int x = 0; x < 40; x++)
 				map.data[x, 4, 0] = PathTile;
-			Add(map, 1, "Village", 2, 4, Page("Objects", 3, 1, new Script().Add(201, 0, 1, 17, 7, 4)));
+			// Named "MAP1": the minimap pins it once map 1 counts as visited.
+			Add(map, 1, "MAP1", 2, 4, Page("Objects", 3, 1, new Script().Add(201, 0, 1, 17, 7, 4)));
 			return map;
 		}
 

@@ -15,8 +15,8 @@ ln -s "$(command -v ffmpeg)" "$work/bin/mgcb-ffmpeg"
 ln -s "$(command -v ffprobe)" "$work/bin/mgcb-ffprobe"
 cp "$here/Audio/Audio.mgcb" "$work"
 cd "$work"
-sox -n -r 22050 -c 1 -b 16 silence.wav trim 0.0 0.25
-sox -n -r 44100 -c 2 silence.ogg trim 0.0 1.0
+sox -D -n -r 22050 -c 1 -b 16 silence.wav trim 0.0 0.25
+sox -D -n -r 44100 -c 2 silence.ogg trim 0.0 1.0
 PATH="$work/bin:$PATH" "$tools/mgcb" /@:Audio.mgcb
 mkdir -p "$out"
 cp -r out/* "$out"
