@@ -73,8 +73,10 @@ namespace ProjectOne
 
         public override void Update()
         {
+            // The Back press that closes the pause menu must not also open the map menu.
+            bool was_paused = paused;
             base.Update();
-            if (paused || spriteset == null) return;
+            if (was_paused || paused || spriteset == null) return;
             if (menu_window != null)
             {
                 if (!transitioning) update_menu();

@@ -313,3 +313,4 @@ namespace ProjectOne.Tests
 		}
 	}
 }
+namespace ProjectOne.Tests { [Xunit.Collection("Globals")] public class BjTmp { [Xunit.Fact] public void Tmp() { GameSetup.NewGame(); var w = new Window_Victory(new Window_VictoryMessage()); throw new System.Exception("STATE visible=" + w.visible + " active=" + w.active + " opening=" + w.opening + " closing=" + w.closing + " cursorFix=" + w.cursorFix + " item_max=" + w.item_max + " col=" + w.column_max); } } }
