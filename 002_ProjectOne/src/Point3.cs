@@ -1,4 +1,4 @@
 namespace ProjectOne
 {
-    public struct Point3 { public int X, Y, Z; }
+    public struct Point3 { }
 }

@@ -196,7 +196,9 @@ namespace ProjectOne
             BattleScreenHelper.update_shake();
             message_window.Update();
             message_window.visible = Globals.game_message.visible;
-            if (!inputting) log_window.Update();
+            // The log scrolls with up and down (multiclick takes the press for the frame), so it
+            // is left alone while a window uses them: the command windows and the victory points.
+            if (!inputting && phase != Phase.Victory) log_window.Update();
             log_window.visible = !help_window.visible && phase != Phase.Victory;
             if (phase != Phase.TargetActor) status_window.refresh();
             Game_Battler selected = null;

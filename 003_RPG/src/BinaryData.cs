@@ -17,10 +17,6 @@ namespace RPG
 			result.binary_read(br);
 			return result;
 		}
-		public static T ReadOptional<T>(this BinaryReader br) where T : class, IBinarizable, new()
-		{
-			return br.ReadBoolean() ? br.ReadData<T>() : null;
-		}
 		public static void WriteOptional(this BinaryWriter bw, IBinarizable data)
 		{
 			bw.Write(data != null);

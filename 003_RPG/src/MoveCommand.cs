@@ -12,11 +12,6 @@ namespace RPG
 		public object[] parameters = new object[0];
 
 		public MoveCommand() { }
-		public MoveCommand(int code, params object[] parameters)
-		{
-			this.code = code;
-			this.parameters = parameters;
-		}
 		/// <summary>
 		/// From the plain form {code, {params}}: integers become int and the SE of code 44 an SE.
 		/// </summary>

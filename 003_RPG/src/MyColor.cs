@@ -9,7 +9,6 @@ namespace RPG
 	{
 		public float red, green, blue, alpha;
 
-		public MyColor() { }
 		public MyColor(float red, float green, float blue, float alpha)
 		{
 			this.red = red;

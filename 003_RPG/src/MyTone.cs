@@ -11,7 +11,6 @@ namespace RPG
 	{
 		public int red, green, blue, gray;
 
-		public MyTone() { }
 		public MyTone(int red, int green, int blue, int gray)
 		{
 			this.red = red;

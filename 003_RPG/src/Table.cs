@@ -11,7 +11,6 @@ namespace RPG
 		private int xsize, ysize, zsize;
 		public short[] data = new short[0];
 
-		public Table() { }
 		public Table(int xsize, int ysize = 1, int zsize = 1)
 		{
 			this.xsize = xsize;

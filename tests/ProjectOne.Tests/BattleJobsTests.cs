@@ -161,7 +161,9 @@ namespace ProjectOne.Tests
 			Assert.True(slime.evaded || !slime.state(3));
 			// A ring guards against the state; a poisoned battler loses HP at turn end but never
 			// falls from it.
-			Assert.True(Actor(0).state_resist(3) == Actor(0).armors.Any(a => a != null && a.state_set.Contains(3)));
+			Actor(0).armor4_id = 4;
+			Actor(0).skill_effect(Actor(1), sleep);
+			Assert.True(Actor(0).state_resist(3) && !Actor(0).state(3));
 			Game_Actor bram = Actor(1);
 			bram.add_state(2, null);
 			bram.hp = 5;
@@ -187,6 +189,8 @@ namespace ProjectOne.Tests
 			var drops = troop.make_drop_items();
 			Item herb = Globals.data_items[0];
 			int herbs = Globals.game_party.item_number(herb);
+			// Windows join the scene being shown, as they do in battle.
+			new Scene_Battle();
 			var window = new Window_Victory(new Window_VictoryMessage());
 			window.Setup(exp, new[] { 100, 100, 100, 100 }, troop.gold_total, drops);
 			ApplicationUtilities.isBenchmarkRunning = true;
@@ -313,4 +317,3 @@ namespace ProjectOne.Tests
 		}
 	}
 }
-namespace ProjectOne.Tests { [Xunit.Collection("Globals")] public class BjTmp { [Xunit.Fact] public void Tmp() { GameSetup.NewGame(); var w = new Window_Victory(new Window_VictoryMessage()); throw new System.Exception("STATE visible=" + w.visible + " active=" + w.active + " opening=" + w.opening + " closing=" + w.closing + " cursorFix=" + w.cursorFix + " item_max=" + w.item_max + " col=" + w.column_max); } } }

@@ -37,7 +37,7 @@ namespace ProjectOne.Tests
 		[Fact]
 		public void LocalDictionary_text_layout_reads_and_binary_layout_round_trips()
 		{
-			string text = "Title\n\tDoom\n        and Destiny\n\nMy Key\n\tone\n\t  two\nEmpty\nTitle\n\tlast\n";
+			string text = "Title\n\tDeep\n        and Dark\n\nMy Key\n\tone\n\t  two\nEmpty\nTitle\n\tlast\n";
 			var dict = new LocalDictionary(new StringReader(text));
 
 			Assert.Equal(new[] { "last" }, dict["Title"]);
