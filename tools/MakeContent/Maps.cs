@@ -59,10 +59,11 @@ namespace MakeContent
 			for (int x = 1; x < 19; x++)
 				map.data[x, 7, 0] = PathTile;
 
-			// 1. Autorun intro (once): the text is a key of Event_Dictionary_eng.
+			// 1. Autorun intro (once): the text is a key of Event_Dictionary_eng; it also sets the
+			//    battle music, which the game takes only from event command 132.
 			var done = Page("", 0, 0, new Script(), 0);
 			done.condition.self_switch_valid = true;
-			Add(map, 1, "Intro", 1, 1, Page("", 0, 3, new Script().Say("", 0, "EV_WELCOME").Add(123, "A", 0), 0), done);
+			Add(map, 1, "Intro", 1, 1, Page("", 0, 3, new Script().Say("", 0, "EV_WELCOME").Add(132, new BGM { name = "Theme", pitch = 110 }).Add(123, "A", 0), 0), done);
 
 			// 2. Guide: message with a face, a choice, switch/variable operations, a variable
 			//    condition, the battle music setting and a call to common event 1.
