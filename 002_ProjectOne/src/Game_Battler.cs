@@ -760,15 +760,8 @@ namespace ProjectOne
                 apply_state_changes(attacker, attacker.plus_state_set, new int[0]);
         }
 
-        public void attack_effect(Game_Battler attacker)
-        {
-            attack_effect_part1(attacker);
-            attack_effect_part2(attacker);
-        }
-
         public void skill_effect_part1(Game_Battler user, Skill skill) { obj_effect_part1(user, skill); }
         public void skill_effect_part2(Game_Battler user, Skill skill) { obj_effect_part2(user, skill); }
-        public void skill_effect(Game_Battler user, Skill skill) { obj_effect_part1(user, skill); obj_effect_part2(user, skill); }
         public void item_effect_part1(Game_Battler user, Item item) { obj_effect_part1(user, item); }
         public void item_effect_part2(Game_Battler user, Item item) { obj_effect_part2(user, item); }
         public void item_effect(Game_Battler user, Item item) { obj_effect_part1(user, item); obj_effect_part2(user, item); }

@@ -163,9 +163,9 @@ namespace ProjectOne
             bw.Write(move_type);
             bw.Write(move_speed);
             bw.Write(move_frequency);
-            write_route(bw, move_route);
+            bw.WriteOptional(move_route);
             bw.Write(move_route_index);
-            write_route(bw, original_move_route);
+            bw.WriteOptional(original_move_route);
             bw.Write(original_move_route_index);
             bw.Write(walk_anime);
             bw.Write(step_anime);
@@ -226,15 +226,8 @@ namespace ProjectOne
         }
 
         /// <summary>
-        /// A presence flag, then the route when there is one.
+        /// A presence flag, then the route when there is one (as BinaryData.WriteOptional writes it).
         /// </summary>
-        static void write_route(BinaryWriter bw, MoveRoute route)
-        {
-            bw.Write(route != null);
-            if (route != null)
-                route.binary_write(bw);
-        }
-
         static MoveRoute read_route(BinaryReader br)
         {
             if (!br.ReadBoolean())

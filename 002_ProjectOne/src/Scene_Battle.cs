@@ -125,6 +125,11 @@ namespace ProjectOne
             paused = true;
         }
 
+        internal override void reset()
+        {
+            spriteset.refresh();
+        }
+
         /// <summary>
         /// Called by the spriteset's display methods: holds the battle flow for the given frames.
         /// Waits asked for in the same frame add up, so a sequence of log lines keeps its pacing.
@@ -152,8 +157,10 @@ namespace ProjectOne
         #region update
         public override void Update()
         {
+            // The Back press that closes the pause menu must not also cancel a command.
+            bool was_paused = paused;
             base.Update();
-            if (paused) return;
+            if (was_paused || paused) return;
             update_basic();
             if (update_scene_change()) return;
             if (wait_count > 0)

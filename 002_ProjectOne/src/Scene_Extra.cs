@@ -558,6 +558,7 @@ namespace ProjectOne
       new_actions.Add(() => {
         Constants.IsLowMemory = !Constants.IsLowMemory;
         command_window.commands[0] = "Low mem mode " + (Constants.IsLowMemory ? Vocab.Yes : Vocab.No);
+        Constants.Save();
       });
       new_commands.Add("Buffered scaling " + (Constants.FrameBufferScaling ? Vocab.Yes : Vocab.No));
       new_actions.Add(() => {

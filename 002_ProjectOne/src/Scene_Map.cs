@@ -114,6 +114,17 @@ namespace ProjectOne
             }
         }
 
+        /// <summary>
+        /// The render targets were rebuilt (resize, return from background): the tilemap bakes its
+        /// tiles again. During a battle there is no spriteset; go_foreground builds it.
+        /// </summary>
+        internal override void reset()
+        {
+            if (spriteset == null) return;
+            spriteset.Dispose();
+            spriteset = new Spriteset_Map();
+        }
+
         void update_transfer_player()
         {
             if (!Globals.game_player.transfer) return;

@@ -11,12 +11,6 @@ namespace RPG
 	/// </summary>
 	public static class BinaryData
 	{
-		public static T ReadData<T>(this BinaryReader br) where T : IBinarizable, new()
-		{
-			T result = new T();
-			result.binary_read(br);
-			return result;
-		}
 		public static void WriteOptional(this BinaryWriter bw, IBinarizable data)
 		{
 			bw.Write(data != null);
@@ -39,7 +33,7 @@ namespace RPG
 			T[] result = new T[count];
 			for (int i = 0; i < count; i++)
 				if (br.ReadBoolean())
-					result[i] = br.ReadData<T>();
+					result[i] = br.ReadIBinarizable<T>();
 			return result;
 		}
 		public static List<T> ReadList<T>(this BinaryReader br) where T : IBinarizable, new()

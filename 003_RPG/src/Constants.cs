@@ -182,7 +182,7 @@ namespace RPG
         Keyboard = 2,
         Touch = 4,
         All = 7,
-        Touchscreen = Touch,
+        Touchscreen = 16,
         Mouse = 8
     }
 

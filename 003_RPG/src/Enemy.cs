@@ -82,8 +82,8 @@ namespace RPG
 			nomana = br.ReadBoolean();
 			exp = br.ReadInt32();
 			gold = br.ReadInt32();
-			drop_item1 = br.ReadData<DropItem>();
-			drop_item2 = br.ReadData<DropItem>();
+			drop_item1 = br.ReadIBinarizable<DropItem>();
+			drop_item2 = br.ReadIBinarizable<DropItem>();
 			actions = br.ReadArray<Action>();
 			element_ranks = new Table(br);
 			state_ranks = new Table(br);

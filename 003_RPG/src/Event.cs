@@ -75,12 +75,12 @@ namespace RPG
 			}
 			public void binary_read(BinaryReader br)
 			{
-				condition = br.ReadData<Condition>();
-				graphic = br.ReadData<Graphic>();
+				condition = br.ReadIBinarizable<Condition>();
+				graphic = br.ReadIBinarizable<Graphic>();
 				move_type = br.ReadInt32();
 				move_speed = br.ReadInt32();
 				move_frequency = br.ReadInt32();
-				move_route = br.ReadData<MoveRoute>();
+				move_route = br.ReadIBinarizable<MoveRoute>();
 				walk_anime = br.ReadBoolean();
 				step_anime = br.ReadBoolean();
 				direction_fix = br.ReadBoolean();

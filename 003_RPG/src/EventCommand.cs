@@ -185,7 +185,7 @@ namespace RPG
 				case ParamType.SE: return new SE(br);
 				case ParamType.Tone: return new MyTone(br);
 				case ParamType.Color: return new MyColor(br);
-				case ParamType.MoveRoute: return br.ReadData<MoveRoute>();
+				case ParamType.MoveRoute: return br.ReadIBinarizable<MoveRoute>();
 				default: throw new InvalidDataException("Unknown EventCommand parameter type " + (int)type);
 			}
 		}

@@ -117,7 +117,7 @@ namespace RPG
 			parallax_loop_y = br.ReadBoolean();
 			parallax_sx = br.ReadInt32();
 			parallax_sy = br.ReadInt32();
-			data = br.ReadData<ShortTable>();
+			data = br.ReadIBinarizable<ShortTable>();
 			int count = br.ReadInt32();
 			events = new Dictionary<int, Event>(count);
 			for (int i = 0; i < count; i++)

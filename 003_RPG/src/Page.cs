@@ -20,7 +20,7 @@ namespace RPG
 		}
 		public void binary_read(BinaryReader br)
 		{
-			condition = br.ReadData<Condition>();
+			condition = br.ReadIBinarizable<Condition>();
 			span = br.ReadInt32();
 			list = br.ReadArray<EventCommand>();
 		}

@@ -44,9 +44,9 @@ namespace RPG
 			start_map_id = br.ReadInt32();
 			start_x = br.ReadInt32();
 			start_y = br.ReadInt32();
-			boat = br.ReadData<Vehicle>();
-			ship = br.ReadData<Vehicle>();
-			airship = br.ReadData<Vehicle>();
+			boat = br.ReadIBinarizable<Vehicle>();
+			ship = br.ReadIBinarizable<Vehicle>();
+			airship = br.ReadIBinarizable<Vehicle>();
 			title_bgm = new BGM(br);
 			battle_end_me = br.ReadBoolean() ? new ME(br) : null;
 			gameover_me = new ME(br);

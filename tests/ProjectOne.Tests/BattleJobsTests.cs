@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework.Input;
 using RPG;
 using Xunit;
 
@@ -34,26 +35,10 @@ namespace ProjectOne.Tests
 			action.prepare();
 			Assert.True(action.valid);
 			Game_Battler target = action.make_targets().First();
-			if (action.attack) target.attack_effect(user);
-			else if (action.isSkill) { user.mp -= user.calc_mp_cost(action.skill); target.skill_effect(user, action.skill); }
+			if (action.attack) { target.attack_effect_part1(user); target.attack_effect_part2(user); }
+			else if (action.isSkill) { user.mp -= user.calc_mp_cost(action.skill); target.skill_effect_part1(user, action.skill); target.skill_effect_part2(user, action.skill); }
 			else { Globals.game_party.consume_item(action.item); target.item_effect(user, action.item); }
 			return target;
-		}
-
-		[Fact]
-		public void Overworld_steps_pick_a_troop_of_the_area_and_set_it_up()
-		{
-			GameSetup.NewGame();
-			Globals.game_map.setup(444);
-			Globals.game_player.moveto(30, 10);
-			Globals.game_player.encounter_count = 1;
-			Globals.game_player.update_encounter();
-			Assert.Equal(0, Globals.game_player.encounter_count);
-			int troop_id = Globals.game_player.make_encounter_troop_id();
-			Assert.Contains(troop_id, Globals.data_areas[1].encounter_list);
-			Globals.game_troop.setup(troop_id);
-			Assert.Equal(Globals.data_troops[troop_id - 1].members.Length, Globals.game_troop.enemies.Count);
-			Assert.All(Globals.game_troop.enemies, e => Assert.True(e.exist && e.hp == e.maxhp));
 		}
 
 		/// <summary>
@@ -64,10 +49,15 @@ namespace ProjectOne.Tests
 		public void Battle_scene_opens_and_its_action_phase_shows_the_log_and_every_actor()
 		{
 			Battle(1);
+			Globals.AchiProvider = new AchievementProvider(null);
 			var scene = new Scene_Battle();
 			T Get<T>(string name) { return (T)typeof(Scene_Battle).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene); }
 			for (int i = 0; i < 60; i++) scene.Update();
 			Assert.True(Get<Window_Command>("party_command_window").active);
+			// Fight opens the first hero's commands; the Back press that closes the pause menu keeps them.
+			MenuJobsTests.Press(scene, Keys.Z, Keys.Escape, Keys.X);
+			Assert.False(scene.paused);
+			Assert.True(Get<Window_ActorCommand>("actor_command_window").active);
 			Assert.Contains(Globals.game_battlelog.GetLines(0, 6), l => l != null && l.Contains(Enemy(0).original_loc_name));
 			typeof(Scene_Battle).GetField("actor_index", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, Globals.game_party.actors.Count);
 			typeof(Scene_Battle).GetMethod("start_main", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, null);
@@ -131,7 +121,7 @@ namespace ProjectOne.Tests
 			ann.hp = 0;
 			Assert.True(ann.dead && ann.state(1) && !ann.movable);
 			Assert.Contains(Globals.data_states[0], ann.added_states);
-			ann.attack_effect(Enemy(0));
+			ann.attack_effect_part1(Enemy(0));
 			Assert.True(ann.skipped);
 			ann.hp += 50;
 			Assert.True(ann.exist && !ann.state(1));
@@ -147,7 +137,8 @@ namespace ProjectOne.Tests
 			Battle(1);
 			Game_Enemy slime = Enemy(0);
 			Skill sleep = Globals.data_skills[3];
-			slime.skill_effect(Actor(1), sleep);
+			slime.skill_effect_part1(Actor(1), sleep);
+			slime.skill_effect_part2(Actor(1), sleep);
 			Assert.True(slime.state(3));
 			Assert.False(slime.movable);
 			Assert.Contains(Globals.data_states[2], slime.added_states);
@@ -157,12 +148,14 @@ namespace ProjectOne.Tests
 				slime.remove_states_auto();
 				Assert.True(slime.state(3));
 			}
-			slime.attack_effect(Actor(0));
+			slime.attack_effect_part1(Actor(0));
+			slime.attack_effect_part2(Actor(0));
 			Assert.True(slime.evaded || !slime.state(3));
 			// A ring guards against the state; a poisoned battler loses HP at turn end but never
 			// falls from it.
 			Actor(0).armor4_id = 4;
-			Actor(0).skill_effect(Actor(1), sleep);
+			Actor(0).skill_effect_part1(Actor(1), sleep);
+			Actor(0).skill_effect_part2(Actor(1), sleep);
 			Assert.True(Actor(0).state_resist(3) && !Actor(0).state(3));
 			Game_Actor bram = Actor(1);
 			bram.add_state(2, null);

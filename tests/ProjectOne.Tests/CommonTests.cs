@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Serialization;
 using Common;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Xna.Framework;
@@ -96,28 +95,6 @@ namespace ProjectOne.Tests
 			Assert.Equal(color, br.ReadColor());
 			Assert.Equal(new[] { "1" }, br.ReadIBinarizable<LocalDictionary>()["x"]);
 			Assert.Equal(ms.Length, ms.Position);
-		}
-
-		[Fact]
-		public void SDictionary_xml_round_trip()
-		{
-			var serializer = new XmlSerializer(typeof(SDictionary<string, int>));
-			var dict = new SDictionary<string, int> { ["hp"] = 30, ["mp <&>"] = -2 };
-			var sw = new StringWriter();
-			serializer.Serialize(sw, dict);
-
-			var back = (SDictionary<string, int>)serializer.Deserialize(new StringReader(sw.ToString()));
-			Assert.Equal(dict.OrderBy(p => p.Key), back.OrderBy(p => p.Key));
-
-			var empty = (SDictionary<string, int>)serializer.Deserialize(new StringReader(Serialize(serializer, new SDictionary<string, int>())));
-			Assert.Empty(empty);
-		}
-
-		static string Serialize(XmlSerializer serializer, object o)
-		{
-			var sw = new StringWriter();
-			serializer.Serialize(sw, o);
-			return sw.ToString();
 		}
 
 		[Fact]

@@ -137,9 +137,15 @@ namespace ProjectOne.Tests
 			foreach (var (x, troops) in new[] { (5, new[] { 1, 2 }), (30, new[] { 3, 4 }) })
 			{
 				Globals.game_player.moveto(x, 10);
+				Globals.game_player.encounter_count = 1;
 				Globals.game_player.update_encounter();
+				Assert.Equal(0, Globals.game_player.encounter_count);
 				Assert.Equal(troops, Globals.game_map.encounter_list);
-				Assert.Contains(Globals.game_player.make_encounter_troop_id(), troops);
+				int troop_id = Globals.game_player.make_encounter_troop_id();
+				Assert.Contains(troop_id, troops);
+				Globals.game_troop.setup(troop_id);
+				Assert.Equal(Globals.data_troops[troop_id - 1].members.Length, Globals.game_troop.enemies.Count);
+				Assert.All(Globals.game_troop.enemies, e => Assert.True(e.exist && e.hp == e.maxhp));
 			}
 			Globals.game_battle.setup(428);
 			Assert.NotNull(Globals.data_battle);

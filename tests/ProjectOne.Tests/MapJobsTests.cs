@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using RPG;
 using Xunit;
@@ -190,6 +193,32 @@ namespace ProjectOne.Tests
 			Assert.Equal(24, Globals.game_variables[3]);
 			Assert.False(interpreter.running());
 			Assert.Equal(0, Globals.game_message.num_input_variable_id);
+		}
+
+		/// <summary>
+		/// Back from the background the render targets are rebuilt and the scenes reset: the map
+		/// draws its tiles again (drawn here as the save picture is).
+		/// </summary>
+		[Fact]
+		public void Map_tiles_are_drawn_again_after_the_render_targets_are_rebuilt()
+		{
+			Globals.clear_stack();
+			Globals.Graphics.fadingOut = false;
+			var scene = new Scene_Map();
+			Globals.scene_stack_push(scene);
+			var target = new RenderTarget2D(Globals.Device, Globals.renderSize.X, Globals.renderSize.Y);
+			int Lit()
+			{
+				typeof(Scene_Map).GetMethod("saveScreenTo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, new object[] { target });
+				var pixels = new Color[target.Width * target.Height];
+				target.GetData(pixels);
+				return pixels.Count(c => c != Color.Black);
+			}
+			int before = Lit();
+			Assert.True(before > 0);
+			Globals.reset_resize();
+			Assert.Equal(before, Lit());
+			Globals.clear_stack();
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace ProjectOne.Tests
 		/// Finishes the slide-in, then presses each key for a frame and releases it for the 15
 		/// frames after which a list's cursor moves again.
 		/// </summary>
-		static void Press(Scene_Base scene, params Keys[] keys)
+		internal static void Press(Scene_Base scene, params Keys[] keys)
 		{
 			while (scene.transitioning) scene.Update();
 			foreach (var key in keys)
@@ -164,7 +164,7 @@ namespace ProjectOne.Tests
 			var ann = Actor("Ann");
 			var slime = Globals.game_troop.enemies[0];
 			Globals.rangen = new System.Random(1);
-			while (slime.hp == slime.maxhp) slime.attack_effect(ann);
+			while (slime.hp == slime.maxhp) { slime.attack_effect_part1(ann); slime.attack_effect_part2(ann); }
 			int dealt = slime.hp_damage;
 			Assert.True(dealt > 0);
 			Assert.Equal(dealt, ann.stats.damage_dealt);

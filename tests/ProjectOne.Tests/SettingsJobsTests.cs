@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using RPG;
 using Xunit;
@@ -177,6 +179,49 @@ namespace ProjectOne.Tests
 			{
 				Restore();
 			}
+		}
+
+		/// <summary>Extra → Performance: the low-memory choice is kept for the next start.</summary>
+		[Fact]
+		public void Low_memory_choice_is_kept_for_the_next_start()
+		{
+			try
+			{
+				var scene = new Scene_Extra();
+				scene.create_performance_settings_window();
+				Globals.Input.deserialize(new InputHelper.Recorded_Input { pressedKeys = new[] { Keys.Z } });
+				Globals.Input.Update();
+				scene.Update();
+				Constants.IsLowMemory = false;
+				Constants.Load();
+				Assert.True(Constants.IsLowMemory);
+			}
+			finally
+			{
+				Constants.IsLowMemory = false;
+				Constants.Save();
+			}
+		}
+
+		/// <summary>F1 and the touch help icon show the shipped help picture of the input in use.</summary>
+		[Fact]
+		public void Help_shows_the_picture_of_the_input_in_use()
+		{
+			GameSetup.NewGame();
+			Globals.clear_stack();
+			Globals.scene_stack_push(new Scene_Map());
+			foreach (var (input, picture_name) in new[] { (InputMode.Keyboard, "Help_Keyboard_ENG_0"), (InputMode.Touch, "Help_Touch_ENG_0") })
+			{
+				Globals.Input.favoriteInput = input;
+				Globals.Input.showingHelp = true;
+				Globals.SpriteBatchBegin("SettingsJobsTests", DrawContext.Menu);
+				Globals.Input.Draw();
+				Globals.SpriteBatch.End();
+				var picture = (Texture2D)typeof(InputHelper).GetField("HelpScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Globals.Input);
+				Assert.Equal(picture_name, picture.Name);
+			}
+			Globals.Input.showingHelp = false;
+			Globals.clear_stack();
 		}
 
 		/// <summary>Extra → Touch cycles the scale and opacity; the setters keep them in 5..15 and 3..10.</summary>
