@@ -230,11 +230,7 @@ namespace ProjectOne
         /// </summary>
         static MoveRoute read_route(BinaryReader br)
         {
-            if (!br.ReadBoolean())
-                return null;
-            var route = new MoveRoute();
-            route.binary_read(br);
-            return route;
+            return br.ReadBoolean() ? br.ReadIBinarizable<MoveRoute>() : null;
         }
         #endregion
 

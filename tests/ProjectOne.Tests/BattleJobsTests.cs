@@ -55,7 +55,7 @@ namespace ProjectOne.Tests
 			for (int i = 0; i < 60; i++) scene.Update();
 			Assert.True(Get<Window_Command>("party_command_window").active);
 			// Fight opens the first hero's commands; the Back press that closes the pause menu keeps them.
-			MenuJobsTests.Press(scene, Keys.Z, Keys.Escape, Keys.X);
+			GameSetup.Press(scene, Keys.Z, Keys.Escape, Keys.X);
 			Assert.False(scene.paused);
 			Assert.True(Get<Window_ActorCommand>("actor_command_window").active);
 			Assert.Contains(Globals.game_battlelog.GetLines(0, 6), l => l != null && l.Contains(Enemy(0).original_loc_name));

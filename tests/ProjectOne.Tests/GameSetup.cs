@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using RPG;
 using Xunit;
 
@@ -53,6 +54,23 @@ namespace ProjectOne.Tests
 			Scene_Loading.Content_Load_Data(ref Globals.data_system.passages, "Passages", false);
 			loading.load_database_thread();
 		}
+
+		/// <summary>
+		/// Finishes the slide-in, then presses each key for a frame and releases it for the 15
+		/// frames after which a list's cursor moves again.
+		/// </summary>
+		internal static void Press(Scene_Base scene, params Keys[] keys)
+		{
+			while (scene.transitioning) scene.Update();
+			foreach (var key in keys)
+				for (int frame = 0; frame < 16; frame++)
+				{
+					Globals.Input.deserialize(new InputHelper.Recorded_Input { pressedKeys = frame == 0 ? new[] { key } : new Keys[0] });
+					Globals.Input.Update();
+					scene.Update();
+				}
+		}
+
 
 		/// <summary>The title's New Game, without the difficulty scene it pushes next.</summary>
 		internal static void NewGame()

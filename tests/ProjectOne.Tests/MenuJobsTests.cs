@@ -19,22 +19,6 @@ namespace ProjectOne.Tests
 			Globals.AchiProvider = new AchievementProvider(null);
 		}
 
-		/// <summary>
-		/// Finishes the slide-in, then presses each key for a frame and releases it for the 15
-		/// frames after which a list's cursor moves again.
-		/// </summary>
-		internal static void Press(Scene_Base scene, params Keys[] keys)
-		{
-			while (scene.transitioning) scene.Update();
-			foreach (var key in keys)
-				for (int frame = 0; frame < 16; frame++)
-				{
-					Globals.Input.deserialize(new InputHelper.Recorded_Input { pressedKeys = frame == 0 ? new[] { key } : new Keys[0] });
-					Globals.Input.Update();
-					scene.Update();
-				}
-		}
-
 		static Game_Actor Actor(string name) => Globals.game_party.members().Cast<Game_Actor>().First(a => a.name == name);
 		static T Data<T>(T[] table, string name) where T : BaseItem => table.First(i => i.name == name);
 
@@ -49,11 +33,11 @@ namespace ProjectOne.Tests
 			var heroes = Globals.game_party.members().Cast<Game_Actor>().ToList();
 			heroes.ForEach(a => a.hp -= 100);
 			var scene = new Scene_Item();
-			Press(scene, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(scene, Keys.Z, Keys.Z, Keys.Z);
 			Assert.Equal(heroes[0].maxhp - 50, heroes[0].hp);
 			Assert.Equal(1, Globals.game_party.item_number(herb));
 
-			Press(scene, Keys.X, Keys.Right, Keys.Z, Keys.Z);
+			GameSetup.Press(scene, Keys.X, Keys.Right, Keys.Z, Keys.Z);
 			Assert.Equal(heroes[0].maxhp - 50 + heroes[0].maxhp / 5, heroes[0].hp);
 			Assert.All(heroes.Skip(1), a => Assert.Equal(a.maxhp - 100 + a.maxhp / 5, a.hp));
 			Assert.Equal(0, Globals.game_party.item_number(ration));
@@ -71,7 +55,7 @@ namespace ProjectOne.Tests
 				Globals.scene_stack_push(new Scene_Map());
 				var scene = new Scene_Item();
 				Globals.scene_stack_push(scene);
-				Press(scene, Keys.Z, Keys.Z);
+				GameSetup.Press(scene, Keys.Z, Keys.Z);
 				Assert.IsType<Scene_Map>(Globals.scene);
 				Assert.Equal(bell.common_event_id, Globals.game_temp.common_event_id);
 				Assert.Equal(1, Globals.game_party.item_number(bell));
@@ -91,7 +75,7 @@ namespace ProjectOne.Tests
 				Globals.scene_stack_push(new Scene_Map());
 				var scene = new Scene_Item();
 				Globals.scene_stack_push(scene);
-				Press(scene, Keys.Z, Keys.Z);
+				GameSetup.Press(scene, Keys.Z, Keys.Z);
 				Assert.IsType<Scene_Gameover>(Globals.scene);
 				Assert.Equal(0, Globals.game_temp.common_event_id);
 			}
@@ -111,13 +95,13 @@ namespace ProjectOne.Tests
 			var cora = Actor("Cora");
 			int atk = cora.atk;
 			var scene = new Scene_Item();
-			Press(scene, Keys.Right, Keys.Z, Keys.Z, Keys.Right, Keys.Z);
+			GameSetup.Press(scene, Keys.Right, Keys.Z, Keys.Z, Keys.Right, Keys.Z);
 			Assert.Equal((0, sword.id), (ann.weapon_id, cora.weapon_id));
 			Assert.Equal(1, Globals.game_party.item_number(dagger));
 			Assert.Equal(atk - dagger.atk + sword.atk, cora.atk);
 
 			// The list is now Dagger (carried), then the Sword Cora wears.
-			Press(scene, Keys.Down, Keys.Z, Keys.Right, Keys.Z);
+			GameSetup.Press(scene, Keys.Down, Keys.Z, Keys.Right, Keys.Z);
 			Assert.Equal(0, cora.weapon_id);
 			Assert.Equal(1, Globals.game_party.item_number(sword));
 			Assert.Equal(atk - dagger.atk, cora.atk);
@@ -136,17 +120,17 @@ namespace ProjectOne.Tests
 			dov.acquire_skill(heal.id);
 			int cp = dov.cp;
 			var scene = new Scene_Skill();
-			Press(scene, Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(scene, Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
 			Assert.True(dov.skill_learn(heal.id));
 			Assert.Empty(dov.skillInventory_id);
 			Assert.Equal(cp - heal.pp, dov.cp);
 
 			ann.hp -= 100;
-			Press(scene, Keys.X, Keys.Left, Keys.Left, Keys.Left, Keys.Left, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(scene, Keys.X, Keys.Left, Keys.Left, Keys.Left, Keys.Left, Keys.Z, Keys.Z, Keys.Z);
 			Assert.InRange(ann.hp, ann.maxhp - 100 + 1, ann.maxhp);
 			Assert.Equal(dov.maxmp - dov.calc_mp_cost(heal), dov.mp);
 
-			Press(scene, Keys.X, Keys.X, Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(scene, Keys.X, Keys.X, Keys.Right, Keys.Right, Keys.Right, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
 			Assert.False(dov.skill_learn(heal.id));
 			Assert.Equal(new[] { heal.id }, dov.skillInventory_id);
 			Assert.Equal(cp, dov.cp);
@@ -182,11 +166,11 @@ namespace ProjectOne.Tests
 			var ann = Actor("Ann");
 			var bram = Actor("Bram");
 			var scene = new Scene_Tactics();
-			Press(scene, Keys.Right);
+			GameSetup.Press(scene, Keys.Right);
 			Assert.Equal(2, ann.position);
-			Press(scene, Keys.Right, Keys.Left, Keys.Left, Keys.Left);
+			GameSetup.Press(scene, Keys.Right, Keys.Left, Keys.Left, Keys.Left);
 			Assert.Equal(0, ann.position);
-			Press(scene, Keys.Down, Keys.Z);
+			GameSetup.Press(scene, Keys.Down, Keys.Z);
 			Assert.Same(bram, Globals.game_party.actor(0));
 		}
 

@@ -29,22 +29,6 @@ namespace ProjectOne.Tests
 			interpreter.update();
 		}
 
-		/// <summary>
-		/// Finishes the slide-in, then presses each key for a frame and releases it for the 15
-		/// frames after which a list's cursor moves again.
-		/// </summary>
-		static void Press(Scene_Base scene, params Keys[] keys)
-		{
-			while (scene.transitioning) scene.Update();
-			foreach (var key in keys)
-				for (int frame = 0; frame < 16; frame++)
-				{
-					Globals.Input.deserialize(new InputHelper.Recorded_Input { pressedKeys = frame == 0 ? new[] { key } : new Keys[0] });
-					Globals.Input.Update();
-					scene.Update();
-				}
-		}
-
 		static Game_Actor Actor(string name) => Globals.game_party.members().Cast<Game_Actor>().First(a => a.name == name);
 
 		/// <summary>Job 21: the merchant sells a Herb at its price and buys it back at half.</summary>
@@ -57,11 +41,11 @@ namespace ProjectOne.Tests
 			var herb = Globals.data_items[0];
 			Globals.game_party.gain_gold(100);
 			var shop = new Scene_Shop();
-			Press(shop, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Z, Keys.Z, Keys.Z);
 			Assert.Equal(90, Globals.game_party.gold);
 			Assert.Equal(1, Globals.game_party.item_number(herb));
 
-			Press(shop, Keys.X, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.X, Keys.Right, Keys.Z, Keys.Z, Keys.Z);
 			Assert.Equal(90 + herb.price / 2, Globals.game_party.gold);
 			Assert.Equal(0, Globals.game_party.item_number(herb));
 		}
@@ -74,13 +58,13 @@ namespace ProjectOne.Tests
 			var herb = Globals.data_items[0];
 			Globals.game_party.gain_gold(herb.price - 1);
 			var shop = new Scene_Shop();
-			Press(shop, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Z, Keys.Z, Keys.Z);
 			Assert.Equal(herb.price - 1, Globals.game_party.gold);
 			Assert.Equal(0, Globals.game_party.item_number(herb));
 
 			Globals.game_party.gain_gold(herb.price);
 			Globals.game_party.gain_item(herb, 999);
-			Press(shop, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Z, Keys.Z);
 			Assert.Equal(herb.price * 2 - 1, Globals.game_party.gold);
 			Assert.Equal(999, Globals.game_party.item_number(herb));
 		}
@@ -98,9 +82,9 @@ namespace ProjectOne.Tests
 			var bash = Globals.data_skills.First(s => s.name == "Bash");
 			Globals.game_party.gain_gold(bash.price);
 			var shop = new Scene_ShopSkill();
-			Press(shop, Keys.Z);
+			GameSetup.Press(shop, Keys.Z);
 			shop.post_draw();
-			Press(shop, Keys.Down, Keys.Down, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Down, Keys.Down, Keys.Z, Keys.Z);
 			Assert.Equal(0, Globals.game_party.gold);
 			Assert.Equal(new[] { "Ann", "Cora" }, Globals.game_party.members().Cast<Game_Actor>().Where(a => a.skill_acquired(bash.id)).Select(a => a.name));
 		}
@@ -116,17 +100,17 @@ namespace ProjectOne.Tests
 			var fire = Globals.data_skills.First(s => s.name == "Fire");
 			Globals.game_party.gain_gold(1000);
 			var shop = new Scene_ShopSkill();
-			Press(shop, Keys.Z, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Z, Keys.Z, Keys.Z);
 			Assert.False(Actor("Bram").skill_acquired(fire.id));
 			Assert.Equal(1000, Globals.game_party.gold);
 
 			Globals.game_party.tokens = fire.tokens;
-			Press(shop, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Z, Keys.Z);
 			Assert.True(Actor("Bram").skill_acquired(fire.id));
 			Assert.Equal((1000, 0), (Globals.game_party.gold, Globals.game_party.tokens));
 
 			Globals.game_party.lose_gold(1000);
-			Press(shop, Keys.Down, Keys.Z, Keys.Z);
+			GameSetup.Press(shop, Keys.Down, Keys.Z, Keys.Z);
 			Assert.False(Actor("Dov").skill_acquired(Globals.data_skills.First(s => s.name == "Heal").id));
 		}
 	}
