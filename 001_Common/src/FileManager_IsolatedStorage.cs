@@ -44,10 +44,10 @@ public class FileManager_IsolatedStorage : FileManager
 	public override string[] GetSubfolders(string name, bool recursive)
 	{
 		var rooted_base = getWinPath(name);
-		string[] tmp2 = System.IO.Directory.GetDirectories(rooted_base, "*");
-		// Strips the base path and surrounding backslashes so the names are relative; only one
+		string[] tmp2 = (rooted_base == "" || rooted_base == ".") ? storage_isolated.GetDirectoryNames() : storage_isolated.GetDirectoryNames(Path.Combine(rooted_base, "*"));
+		// Strips surrounding backslashes so the names are relative; only one
 		// level is listed and recursive is ignored.
-		string[] result = tmp2.Select(s => s.Remove(0, rooted_base.Length).Trim('\\')).ToArray();
+		string[] result = tmp2.Select(s => s.Trim('\\')).ToArray();
 		return result;
 	}
 
