@@ -47,8 +47,11 @@ public class ZipManager_SharpZipLib : ZipManager {
 				if(overrideRoot != null) {
 					String includingRootPath = Path.GetDirectoryName(entryFileName);
 					String[] rootPathParts = includingRootPath.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
-					String excludingRootPath = Path.Combine(includingRootPath.Replace(rootPathParts[0], overrideRoot), Path.GetFileName(entryFileName));
-					entryFileName = excludingRootPath;
+					if (rootPathParts.Length > 0) {
+						rootPathParts[0] = overrideRoot;
+						String excludingRootPath = Path.Combine(String.Join(Path.DirectorySeparatorChar.ToString(), rootPathParts), Path.GetFileName(entryFileName));
+						entryFileName = excludingRootPath;
+					}
 				}
 
 				// Copy the data
