@@ -31,13 +31,12 @@ namespace ProjectOne {
     }
 
 		/// <summary>
-		/// Remove drops the first equal element, so with duplicates a match earlier than the last
-		/// one may be removed.
+		/// The element is removed by index, so with duplicates the last slot is the one removed.
 		/// </summary>
 		public static T pop<T>(this List<T> a) {
 			if (a.Count > 0) {
 				T last = a[a.Count - 1];
-				a.Remove(last);
+				a.RemoveAt(a.Count - 1);
 				return last;
 			}
 			return default(T);
@@ -67,7 +66,7 @@ namespace ProjectOne {
 		public static void unshift<T>(this List<T> a, T data) {
 			// When the list is at capacity the last element is dropped first, so the capacity caps
 			// the length.
-			if (a.Capacity == a.Count) a.RemoveAt(a.Count - 1);
+			if (a.Count > 0 && a.Capacity == a.Count) a.RemoveAt(a.Count - 1);
 			a.Insert(0, data);
 		}
 		public static List<T> push<T>(this List<T> a, T data) { a.Add(data); return a; }
