@@ -80,6 +80,9 @@ namespace ProjectOne
                     source_rect.Offset(i*source.Width/n_x, j*source.Height/n_y);
                     Color[] array = new Color[pixels];
                     source.GetData<Color> (0, source_rect, array, 0, array.Length);
+                    target_rect.X = i * target_rect.Width;
+                    target_rect.Y = j * target_rect.Height;
+                    target_tex.SetData<Color> (0, target_rect, array, 0, array.Length);
                     target_rect.Offset (target_rect.Width, 0);
                 }
             }
