@@ -467,8 +467,14 @@ namespace ProjectOne
             Bench_PerformanceTools.Update();
 
             // If any action is queued by game threads, execute them.
-            while(uiThreadActions.Count>0){
-                uiThreadActions.Dequeue().Invoke();
+            while(true){
+                Action next;
+                lock (uiThreadActions)
+                {
+                    if (uiThreadActions.Count == 0) break;
+                    next = uiThreadActions.Dequeue();
+                }
+                next.Invoke();
             }
         }
 
@@ -669,7 +675,7 @@ namespace ProjectOne
         {
             if (isNotUiThread())
             {
-                uiThreadActions.Enqueue(action);
+                lock (uiThreadActions) uiThreadActions.Enqueue(action);
                 return;
             }
             action.Invoke();
