@@ -109,8 +109,8 @@ namespace ProjectOne
             if (actor_id < 5)
             {
                 stats = new Actor_Stats(br);
-                make_exp_list();
             }
+            make_exp_list();
             // The cached maxima are refreshed after all gear and stat fields are loaded, because
             // maxhp and maxmp derive from them.
             this.cached_maxhp = maxhp;
@@ -851,7 +851,7 @@ namespace ProjectOne
                 equip_type = 0;
             else if (item is RPG.Armor)
                 equip_type = item.kind + 1;
-            this.change_equip(equip_type, item, true);
+            this.change_equip(equip_type, item, test);
         }
         // test == true indicates the changed equipment is not taken from or returned to the party inventory (used when loading saves)
         public void change_equip(int equip_type, RPG.BaseItem item)
@@ -1216,7 +1216,7 @@ namespace ProjectOne
             set
             {
                 this._class_id = value;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 5; i++)
                     if (!this.equippable(this.equips[i]))
                         this.change_equip(i, null);
             }
