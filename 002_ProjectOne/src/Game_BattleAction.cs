@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -189,9 +190,9 @@ namespace ProjectOne
             if (this.target_index == -1)
                 this.target = null;
             else if (this.for_friend)
-                this.target = friends_unit.members()[this.target_index];
+                this.target = friends_unit.members().ElementAtOrDefault(this.target_index);
             else
-                this.target = opponents_unit.members()[this.target_index];
+                this.target = opponents_unit.members().ElementAtOrDefault(this.target_index);
             if (this.target == null || !this.target.exist)
                 this.clear();
         }
@@ -216,9 +217,9 @@ namespace ProjectOne
                 {
                     if (!this.battler.skill_can_use(this.skill))
                         return false;
-                    if (this.isItem && !friends_unit.item_can_use(this.item))
-                        return false;
                 }
+                if (this.isItem && !friends_unit.item_can_use(this.item))
+                    return false;
                 return true;
             }
         }
