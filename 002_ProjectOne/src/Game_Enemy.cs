@@ -31,10 +31,9 @@ namespace ProjectOne
         {
             get
             {
-                if (enemy.weapon >= 0)
+                if (enemy.weapon > 0)
                 {
-                    // Weapon ids are 1-based here, so an id of 0 passes the check above and
-                    // indexes -1.
+                    // Weapon ids are 1-based here; an id of 0 means no weapon.
                     return Globals.data_weapons[enemy.weapon - 1];
                 }
                 return null;
