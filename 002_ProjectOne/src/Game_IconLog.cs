@@ -146,7 +146,7 @@ namespace ProjectOne
                 }
                 else
                 {
-                    log.expires = !(log.icon_id == 4);
+                    log.expires = !(icon_id == 4 || icon_id == 5 || icon_id == 6);
                     log.icon_id = icon_id;
                 }
             }
