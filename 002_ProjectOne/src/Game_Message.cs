@@ -305,6 +305,7 @@ namespace ProjectOne
                 while (c != ' ')
                 {
                     index++;
+                    if (index >= lines[i].Length) break;
                     c = lines[i][index];
                 }
                 string code = lines[i].Substring(0, index);
@@ -325,6 +326,7 @@ namespace ProjectOne
                 {
                     name = code.ToLowerInvariant();
                 }
+                if (item == null || item.Length == 0) return;
                 name2 = item[0];
 
                 if (Globals.itemNamesEng.ContainsKey(name) && name.Length > 2)
@@ -702,6 +704,8 @@ namespace ProjectOne
             {
                 if (!string.IsNullOrEmpty(item))
                     used += item.Split('\x00').Length;
+                else
+                    used++;
             }
             // The box holds four rows. The choices must fit after the rows already in use,
             // otherwise nothing is changed.

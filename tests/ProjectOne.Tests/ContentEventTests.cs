@@ -89,6 +89,11 @@ namespace ProjectOne.Tests
 			Assert.Equal(gold + 50, Globals.game_party.gold);
 			Assert.Equal(herbs + 1, Globals.game_party.item_number(Globals.data_items[0]));
 			Assert.True(Globals.game_self_switches.getData(new SelfSwitchKey { mapId = 1, eventId = 3, character = 'A' }));
+			// A code alone on its line is shown as found too; a code without a name stays as written.
+			Globals.game_message.add_texts("IT_HERB");
+			Globals.game_message.add_texts("IT_GEM x1");
+			Assert.Equal(new[] { Vocab.item_found, "\t0064Herb\t0064", "IT_GEM x1" }, Globals.game_message.texts);
+			Globals.game_message.Clear();
 
 			// Merchant and trainer open the shops with their goods.
 			Assert.Contains("scene:shop", Run(Page(4), 4));
