@@ -24,9 +24,8 @@ namespace ProjectOne
                 {
                     split[0] = split[0].ToLowerInvariant();
                     split[1] = split[1].ToLowerInvariant();
-                    // Splits on "and" without spaces, so any word containing "and" also splits;
-                    // reward text splits on " and " instead.
-                    string[] obj_split = split[0].Split(new string[] { ",", "and" }, StringSplitOptions.RemoveEmptyEntries);
+                    // Splits on " and " with spaces, as the reward text does.
+                    string[] obj_split = split[0].Split(new string[] { ",", " and " }, StringSplitOptions.RemoveEmptyEntries);
                     List<Sidequest_Objective> objs = new List<Sidequest_Objective>(obj_split.Length);
                     string lastword = "";
                     for( int o = 0; o < obj_split.Length; o ++ )
@@ -212,6 +211,10 @@ namespace ProjectOne
                 case Objective_Type.kill:
                     // Enemy, item, weapon and armor targets are 1-based ids, hence the -1 index;
                     // tag and map targets are direct indexes.
+                    if (target < 0)
+                    {
+                        break;
+                    }
                     s = String.Format(Vocab.quest_defeat, count, Globals.data_enemies[target
                         - 1].loc_name.pluralize(count));
                     break;

@@ -144,6 +144,9 @@ namespace ProjectOne.Tests
 			Assert.All(quest.goals, g => Assert.Equal(Sidequest_Objective.Objective_Type.kill, g.type));
 			Assert.Equal(Sidequest_Reward.RewardType.item, quest.rewards[1].type);
 			Assert.Throws<Exception>(() => Sidequest_Factory.Create("Q", new[] { "desc", "find 2 slime to gain: 5 gold" }));
+			// "and" inside a name does not split it; a name that matches nothing shows no goal.
+			var unknown = Assert.Single(Sidequest_Factory.Create("Q", new[] { "desc", "kill 2 sandworm to gain: 5 gold" }));
+			Assert.Equal("", Assert.Single(unknown.goals).ToString());
 		}
 
 		[Fact]
