@@ -374,6 +374,8 @@ namespace ProjectOne
             if (AchiProvider != null) AchiProvider.Update();
             FileTools.Update();
             MC.Update();
+            while (update_critical_actions.Count > 0)
+                update_critical_actions.Dequeue()();
             if (Graphics == null) return;
             Graphics.Update();
             // Play-time counters advance even while Graphics is waiting or an ad is showing,
