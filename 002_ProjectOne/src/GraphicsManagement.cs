@@ -172,7 +172,7 @@ namespace ProjectOne
 
         public void SetTexture(object o)
         {
-            Globals.Device.Textures[0] = (Texture2D)null;
+            Globals.Device.Textures[0] = (Texture)o;
         }
 
         internal void SetViewport(Viewport viewport)
