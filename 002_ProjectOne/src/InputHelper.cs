@@ -739,7 +739,7 @@ namespace ProjectOne
 		private void Update_Gamepad()
 		{
 			oldGamepad = gamepad;
-			gamepad = GamePad.GetState(PlayerIndex.One);
+			gamepad = GamePad.GetState(_activePlayerIndex >= 0 ? (PlayerIndex)_activePlayerIndex : PlayerIndex.One);
 			update_rumble();
 
 			// While binding a control, the last listed button pressed this frame is reported.
@@ -1290,10 +1290,10 @@ namespace ProjectOne
 				return;
 			}
 			// The help image is reloaded when the input mode or language changes. Once a localized
-			// image has fallen back to ENG, the name check is skipped, so the missing image is not
-			// looked up again every frame.
+			// image has fallen back to ENG, the ENG name is compared instead, so the missing image
+			// is not looked up again every frame.
 			if (HelpScreen == null || 
-				!help_screen_loc_not_found && HelpScreen.Name != string.Format(input_help_pattern, favoriteInput.ToString(), Vocab.language_abbrev))
+				HelpScreen.Name != string.Format(input_help_pattern, favoriteInput.ToString(), help_screen_loc_not_found ? "ENG" : Vocab.language_abbrev))
 			{
 				string cont = favoriteInput.ToString();
 				HelpScreen = RPG.Cache.System(string.Format(input_help_pattern, cont, Vocab.language_abbrev));
