@@ -315,7 +315,7 @@ namespace ProjectOne
         static void PrepareShadowVerts(LightSource source, List<Segment> edges, Segment obstacle, ref Vector2 a_intersect, ref Vector2 b_intersect, short[] intersect_indx,out List<Vector3> verts)
         {
             verts = new List<Vector3>();
-            if (float.IsNaN(intersect_indx[0] + intersect_indx[1]))
+            if (intersect_indx[0] < 0 || intersect_indx[1] < 0)
             {
                 return;
             }
@@ -506,9 +506,10 @@ namespace ProjectOne
             // drawn.
             Globals.Device.Clear(ClearOptions.Target, Color.DarkSlateBlue, 1f, 0);
             Globals.Device.BlendState = BlendState.Opaque;
-            if (effect.IsDisposed)
+            if (effect == null || effect.IsDisposed)
             {
-                effect = new BasicEffect(Globals.Device);
+                LightMapGenerator.effect = new BasicEffect(Globals.Device);
+                effect = LightMapGenerator.effect;
             }
 
             (effect as BasicEffect).World = viewMatrix * projectionMatrix;
