@@ -20,7 +20,7 @@ namespace ProjectOne
 		{
 			try
 			{
-				HttpResponseMessage response = _httpClient.GetAsync(fileUrl).Result;
+				HttpResponseMessage response = await _httpClient.GetAsync(fileUrl);
 				if (response.IsSuccessStatusCode)
 				{
 					return await response.Content.ReadAsStringAsync();

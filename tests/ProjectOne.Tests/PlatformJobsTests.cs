@@ -157,6 +157,9 @@ namespace ProjectOne.Tests
 			Cache.Content = Globals.Content;
 			var ads = new AdProvider();
 			Globals.AdProvider = ads;
+			// The game thread has no synchronization context, so the sale download resumes on the
+			// thread pool, not on xunit's threads.
+			System.Threading.SynchronizationContext.SetSynchronizationContext(null);
 			ads.Check_And_Launch_Scene();
 			Assert.IsNotType<Scene_Adv>(Globals.scene);
 
