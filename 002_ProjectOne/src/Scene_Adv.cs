@@ -503,10 +503,6 @@ namespace ProjectOne
                 // 4 = 5.
                 text_skip = (1 + timer / Globals.Graphics.frame_rate).ToString();
             }
-            // Once close has been requested, the scene is popped in this same frame, whatever the
-            // fade state.
-            if (ready_to_close)
-                Globals.scene_stack_pop_last();
         }
         bool can_skip = false;
         public override void post_draw()
