@@ -57,8 +57,8 @@ namespace ProjectOne
                         int dh = Math.Max(Globals.screenTex.Height - (Globals.game_map.height * 32), 0);
                         var sourceRectangle = new Microsoft.Xna.Framework.Rectangle(0, 0, Globals.screenTex.Width - dw, Globals.screenTex.Height - dh);
                         var data = new Microsoft.Xna.Framework.Color[sourceRectangle.Width * sourceRectangle.Height];
-                        // Reads from mip level 1 of the screen texture.
-                        Globals.screenTex.GetData(1, sourceRectangle, data, 0, data.Length);
+                        // Reads from mip level 0 of the screen texture.
+                        Globals.screenTex.GetData(0, sourceRectangle, data, 0, data.Length);
                         preview_source_screenshot.data = data;
                         preview_source_screenshot.rectangle = sourceRectangle;
                     }
