@@ -168,7 +168,7 @@ namespace ProjectOne
                 HelpText.Add(string.Join("\n", kvp.Value));
             }
             Vocab.HelpPagesHeaders = HelpNamesEng.ToArray();
-            Vocab.HelpPagesNames = HelpNamesEng.ToArray();
+            Vocab.HelpPagesNames = HelpNames.ToArray();
             Vocab.HelpPages = HelpText.ToArray();
         }
 		
