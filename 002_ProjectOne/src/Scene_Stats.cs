@@ -197,13 +197,17 @@ namespace ProjectOne
                     }
                     else
                     {
-                        // This branch always builds exactly four colours, so the name array must
-                        // have at least four entries or the loop overruns it.
-                        isto_window.colors =  new Color[]{p.player_color(0), p.player_color(1), p.player_color(2), p.player_color(3)};
+                        // This branch builds one colour and one name per value, filled only for
+                        // values that have a matching party member.
+                        isto_window.colors = new Color[stats_window.istol.Length];
                         isto_window.data_name = new string[stats_window.istol.Length];
                         for (int j = 0; j < isto_window.colors.Length; j++)
                         {
-                            isto_window.data_name[j] = Globals.game_party.player_name(j);
+                            if (Globals.game_party.actors.Count > j)
+                            {
+                                isto_window.colors[j] = p.player_color(j);
+                                isto_window.data_name[j] = Globals.game_party.player_name(j);
+                            }
                         }    
                     }
                 }
