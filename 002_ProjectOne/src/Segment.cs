@@ -6,6 +6,8 @@ namespace ProjectOne
     public struct Segment
     {
         private Vector2 _endA, _endB;
+        // Relative slack allowed in the collinearity tests of contains.
+        private const float Tolerance = 1e-4f;
         public Vector2 normal, dir;
         public float lenght;
 
@@ -114,10 +116,10 @@ namespace ProjectOne
         internal bool contains(Segment segment)
         {
             // If same super line
-            if (this.dir == segment.dir || this.dir == -segment.dir)
+            if (Math.Abs(Vector2.Dot(this.dir, segment.normal)) <= Tolerance)
             {
                 // If part of he line
-                if (Vector2.Dot(segment.endA - this.endA, this.normal) == 0)
+                if (Math.Abs(Vector2.Dot(segment.endA - this.endA, this.normal)) <= Tolerance * Math.Max(1f, this.lenght))
                 {
                     float onSegmentA = Vector2.Dot(segment.endA - this.endA, this.dir);
                     float onSegmentB = Vector2.Dot(segment.endB - this.endA, this.dir);
