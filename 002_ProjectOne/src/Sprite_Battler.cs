@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -157,23 +158,22 @@ namespace ProjectOne
         public void update_appear() {
             blend_type = 0;
             bitmapColor = new Color(0,0,0,0);
-            // Opacity rises by 16 per frame: 16 on the first frame, 0 on the last, because 256
-            // wraps to 0 in the byte cast.
-            opacity = (byte)((16 - effect_duration) * 16);
+            // Opacity rises by 16 per frame: 16 on the first frame, capped at 255 on the last.
+            opacity = (byte)Math.Min(255, (16 - effect_duration) * 16);
         }
 
         public void update_disappear() {
             blend_type = 0;
             bitmapColor = new Color(0,0,0,0);
             // Fades by 10 per frame: 246 on the first frame, down to 0 on the last.
-            opacity = (byte)(256 - (32 - effect_duration) * 10);
+            opacity = (byte)Math.Max(0, 256 - (32 - effect_duration) * 10);
         }
 
         public void update_collapse() {
             blend_type = 1;
             bitmapColor = new Color(255, 128, 128, 128);
-            // Fades by 6 per frame over 48 frames: 250 down to 16.
-            opacity = (byte)(256 - (48 - effect_duration) * 6);
+            // Fades by 6 per frame over 48 frames: 250 down to 0.
+            opacity = (byte)Math.Max(0, 256 - (48 - effect_duration) * 6);
         }
     }
 }
