@@ -42,7 +42,9 @@ namespace ProjectOne
             balloon_duration = 0;
             moving_sprites = new List<Moving_Sprite>();
             // Runs one update straight away so bitmap and position are set before the first draw.
-            update();
+            if (character != null) {
+                update();
+            }
         }
 
         /// <summary>
