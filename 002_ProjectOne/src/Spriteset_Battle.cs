@@ -127,8 +127,8 @@ namespace ProjectOne {
                 }
                 // Names are looked up as given and also with their last two characters removed, so
                 // a suffixed copy such as a second instance of the same enemy can reuse its base
-                // entry; a name shorter than two characters makes Remove throw.
-                if (Globals.EnemyToCharName.ContainsKey(troop[i].name) || Globals.EnemyToCharName.ContainsKey(troop[i].name.Remove(troop[i].name.Length-2))) {
+                // entry; a name shorter than two characters is only looked up as given.
+                if (Globals.EnemyToCharName.ContainsKey(troop[i].name) || (troop[i].name.Length >= 2 && Globals.EnemyToCharName.ContainsKey(troop[i].name.Remove(troop[i].name.Length-2)))) {
                     Game_EnemyCharacterData enemyData;
                     if(Globals.EnemyToCharName.ContainsKey(troop[i].name)) {
                         enemyData = new Game_EnemyCharacterData(Globals.EnemyToCharName[troop[i].name]);
