@@ -235,8 +235,7 @@ namespace ProjectOne
                         order++;
                     }
                 }
-                // The player is always added last, and update_shadow relies on the last entry
-                // being the player's sprite.
+                // The player is always added last, and update_shadow looks up the player's sprite.
                 character_sprites.Add(new Sprite_Character(viewport1, Globals.game_player));
                 if (Globals.game_map.isOverworldMap)
                 {
@@ -363,8 +362,7 @@ namespace ProjectOne
             {
                 tilemap.area_changed = false;
                 tilemap.CreateLightSubTextures(character_sprites);
-                // This indexes the last character sprite and throws if the list is empty while
-                // autolight and character lights are on.
+                // This uses the player's sprite when there is one, and no character light otherwise.
                 update_shadow();
             }
         }
@@ -425,12 +423,12 @@ namespace ProjectOne
         {
             if (Globals.AutolightSettings.enabled)
             {
-                if (Globals.AutolightSettings.character)
+                var player_sprite = character_sprites.FirstOrDefault(s => s.character == Globals.game_player);
+                if (Globals.AutolightSettings.character && player_sprite != null)
                 {
-                    // The player is assumed to be the last sprite because create_characters
-                    // appends it last.
-                    tilemap.UpdateCharacterLightMapSubTexture(character_sprites[character_sprites.Count-1]);
-                    tilemap.CreateLightMapTex(character_sprites[character_sprites.Count-1]);
+                    // The light follows the player's sprite, which is absent in battle.
+                    tilemap.UpdateCharacterLightMapSubTexture(player_sprite);
+                    tilemap.CreateLightMapTex(player_sprite);
                 }
                 else
                 {
