@@ -981,7 +981,7 @@ namespace ProjectOne {
             if (utilityRectDest.X <= Globals.mapMaxWidth && utilityRectDest.X >= -utilityRectDest.Width) {
                 if (Globals.game_set.loop_vertical) {
                     int firstRowB = Globals.mapMaxHeight - Globals.game_map.height * shadowMapTileS;
-                    if (utilityRectDest.Y < firstRowB) utilityRectDest.Y = Globals.game_map.height * shadowMapTileS + utilityRectDest.Y - oPos.Y;
+                    if (utilityRectDest.Y < firstRowB) utilityRectDest.Y = Globals.game_map.height * shadowMapTileS + utilityRectDest.Y;
                 }
                 if (utilityRectDest.Y <= Globals.mapMaxHeight && utilityRectDest.Y >= -utilityRectDest.Height) {
                     utilityRectDest.X += shake;
@@ -1233,6 +1233,7 @@ namespace ProjectOne {
         }
         internal void UpdateCharacterLightMapSubTexture(Sprite_Character character) {
             var t = new List<LightSource>() { new LightSource(character.GlobalPos * TileMap2D.shadowMapTileS, 3, DecayMode.Linear, Globals.AutolightSettings.lightColor, 0, Globals.game_player) };
+            if (characterLightMap != null) MC.Dispose(characterLightMap);
             characterLightMap = LightMapGenerator.FillShadowVol(t, TileMap2D.shadowMapTileS, Globals.AutolightSettings.darknessColor)[0];
         }
 
@@ -1410,18 +1411,18 @@ namespace ProjectOne {
                     if (Globals.game_map.loop_horizontal && Globals.game_map.loop_vertical) {
                         // Wrapped copies are offset by a whole map width or height so lights near
                         // one edge also show past the seam.
-                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(Globals.game_map.width * TileMap2D.shadowMapTileS, Globals.game_map.height * TileMap2D.shadowMapTileS) + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, 1, SpriteEffects.None, 0.95f);
+                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(Globals.game_map.width * TileMap2D.shadowMapTileS, Globals.game_map.height * TileMap2D.shadowMapTileS) / lightMapScale + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, scale, SpriteEffects.None, 0.95f);
                     }
                     if (Globals.game_map.loop_horizontal) {
-                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(Globals.game_map.width * TileMap2D.shadowMapTileS, 0) + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, 1, SpriteEffects.None, 0.95f);
+                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(Globals.game_map.width * TileMap2D.shadowMapTileS, 0) / lightMapScale + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, scale, SpriteEffects.None, 0.95f);
                     }
                     if (Globals.game_map.loop_vertical) {
-                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(0, Globals.game_map.height * TileMap2D.shadowMapTileS) + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, 1, SpriteEffects.None, 0.95f);
+                        Globals.SpriteBatch.Draw(shadowMaps[frame][i], new Vector2(0, Globals.game_map.height * TileMap2D.shadowMapTileS) / lightMapScale + pos, null, Color.White, 0, Vector2.One * shadowMaps[frame][i].Width / 2, scale, SpriteEffects.None, 0.95f);
                     }
                 }
                 if (player != null) {
-                    var scale = 1;
-                    Globals.SpriteBatch.Draw(characterLightMap, new Vector2(-this.oPos.X, -this.oPos.Y) + player.GlobalPos * TileMap2D.shadowMapTileS, null, Color.White, 0, Vector2.One * characterLightMap.Width / 2, scale, SpriteEffects.None, 0.95f);
+                    var scale = 1f / lightMapScale;
+                    Globals.SpriteBatch.Draw(characterLightMap, (new Vector2(-this.oPos.X, -this.oPos.Y) + player.GlobalPos * TileMap2D.shadowMapTileS) / lightMapScale, null, Color.White, 0, Vector2.One * characterLightMap.Width / 2, scale, SpriteEffects.None, 0.95f);
                 }
             }
             Globals.SpriteBatch.End();
