@@ -1347,7 +1347,8 @@ namespace ProjectOne
             string result = text.Substring(start_scroll, length_display);
             // At the start two trailing dots hint at more text; at the end two leading dots are
             // used instead; in between one dot goes on each side.
-            result = (end_scroll == text.Length ? ".." : start_scroll > 0 ? "." : "") + result + (start_scroll == 0 ? ".." : end_scroll < text.Length ? "." : "");
+            if (text.Length > length_display)
+                result = (end_scroll == text.Length ? ".." : start_scroll > 0 ? "." : "") + result + (start_scroll == 0 ? ".." : end_scroll < text.Length ? "." : "");
             draw_text_now(x, y, width, WLH, result, indent);
         }
         internal TextToDraw make_ttd(Rectangle rect,string c,int align)
