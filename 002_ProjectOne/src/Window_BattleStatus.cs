@@ -129,20 +129,22 @@ namespace ProjectOne
         public override void cursor_up(bool wrap)
         {
             base.cursor_up(wrap);
+            int tries = item_max;
             // Go up while the character is alive and the math is right
-            while (only_dead && (index >= 0 && index < 4 && !left_unit.member(index).dead))
+            while (only_dead && tries-- > 0 && (index >= 0 && index < 4 && !left_unit.member(index).dead))
             {
-                cursor_up(true);
+                base.cursor_up(true);
             }
         }
 
         public override void cursor_down(bool wrap)
         {
             base.cursor_down(wrap);
+            int tries = item_max;
             // Go down while the character is alive and the math is right
-            while (only_dead && (index >= 0 && index < 4 && !left_unit.member(index).dead))
+            while (only_dead && tries-- > 0 && (index >= 0 && index < 4 && !left_unit.member(index).dead))
             {
-                cursor_down(true);
+                base.cursor_down(true);
             }
         }
 

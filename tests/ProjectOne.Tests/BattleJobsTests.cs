@@ -63,6 +63,12 @@ namespace ProjectOne.Tests
 			typeof(Scene_Battle).GetMethod("start_main", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scene, null);
 			Assert.False(Get<Window_BattleHelp>("help_window").visible);
 			Assert.Equal(0, Get<Window_BattleStatus>("status_window").top_row);
+			// With nobody down, the list of the fallen to revive moves its cursor and stops.
+			var fallen = Get<Window_BattleStatus>("status_window");
+			fallen.only_dead = fallen.active = true;
+			fallen.index = 0;
+			fallen.Update();
+			Assert.InRange(fallen.index, 0, 3);
 			scene.terminate();
 		}
 
