@@ -176,7 +176,7 @@ namespace ProjectOne
                         {
                             target_rect.Height = (int)((float)_data[i] / (float)Math.Max(max, 1) * heigthmax);
                             target_rect.Y = rectangle.Y + rectangle.Height - target_rect.Height - WLH * 2;
-                            Globals.SpriteBatch.Draw(tex, target_rect, colors[i]);
+                            Globals.SpriteBatch.Draw(tex, new Rectangle(target_rect.X - x_scroll, target_rect.Y, target_rect.Width, target_rect.Height), colors[i]);
                             // Highlighting applies only when the index points into the
                             // vertical-bar range (above 10). Otherwise every label stays white.
                             if (_index > 10)
@@ -186,7 +186,7 @@ namespace ProjectOne
                                 else
                                     fontColor = non_selected_color;
                             }
-                            draw_text_now((target_rect.X + x_scroll), rectangle.Height - WLH * 2, target_rect.Width, WLH, data_name[i], 1);
+                            draw_text_now((target_rect.X - x_scroll), rectangle.Height - WLH * 2, target_rect.Width, WLH, data_name[i], 1);
                             target_rect.X += deltax;
                         }
                     }
@@ -226,7 +226,7 @@ namespace ProjectOne
                         {
                             target_rect.Height = (int)((float)_datal[i] / (float)Math.Max(max, 1) * heigthmax);
                             target_rect.Y = rectangle.Y + rectangle.Height - target_rect.Height - WLH * 2;
-                            Globals.SpriteBatch.Draw(tex, target_rect, colors[i]);
+                            Globals.SpriteBatch.Draw(tex, new Rectangle(target_rect.X - x_scroll, target_rect.Y, target_rect.Width, target_rect.Height), colors[i]);
                             if (_index > 10)
                             {
                                 if (i == _index)
@@ -234,7 +234,7 @@ namespace ProjectOne
                                 else
                                     fontColor = non_selected_color;
                             }
-                            draw_text_now((target_rect.X + x_scroll), rectangle.Height - WLH * 2, target_rect.Width, WLH, data_name[i], 1);
+                            draw_text_now((target_rect.X - x_scroll), rectangle.Height - WLH * 2, target_rect.Width, WLH, data_name[i], 1);
                             target_rect.X += deltax;
                         }
                     }
