@@ -699,7 +699,7 @@ namespace ProjectOne
 				//Wait for input
 				case '\x05':
 					this.pause = true;
-					break;
+					return;
 				//Set wait to false
 				case '\x06':
 					this.line_show_fast = true;
