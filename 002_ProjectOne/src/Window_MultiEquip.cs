@@ -186,7 +186,7 @@ namespace ProjectOne
 					users.Add(actors[i]);
 				data.Add(actors[i].equips.ToArray());
 			}
-			this.column_max = users.Count;
+			this.column_max = Math.Max(1, users.Count);
 			this.item_max = users.Count;
 			this.index = 0;
 		}
