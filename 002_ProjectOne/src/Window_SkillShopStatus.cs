@@ -51,11 +51,12 @@ namespace ProjectOne
         public int draw_actor_equip(int actor_index, int x, int y)
         {
             // Centres on the first user's name width, not on the drawn actor's, so this needs
-            // users to be non-empty.
+            // users to be non-empty. A passive skill with several users centres it on x instead.
             int s = (rectangle.Width - (int)Globals.Fonts[0].MeasureString(users[0].loc_name).X) / 2;
-            draw_actor_character(Globals.game_party.actor(actor_index), s - 48, y);
-            draw_actor_character(Globals.game_party.actor(actor_index), rectangle.Width - s + 14, y);
-            draw_actor_name(Globals.game_party.actor(actor_index), s, y);
+            int o = skill.isPassive && users.Count > 1 ? x - rectangle.Width / 2 : 0;
+            draw_actor_character(Globals.game_party.actor(actor_index), o + s - 48, y);
+            draw_actor_character(Globals.game_party.actor(actor_index), o + rectangle.Width - s + 14, y);
+            draw_actor_name(Globals.game_party.actor(actor_index), o + s, y);
             fontColor = Window.normalFontColor;
             // Returns the y just below the header, one and a half rows down.
             y += WLH * 3 / 2;
