@@ -102,10 +102,10 @@ namespace RPG
 			flag = false;
 			filename = filename.Replace('$', '_');
 			Texture2D tex = LoadTextureResource("Characters", Characters, filename, 0);
-			if (tex == null)
+			if (tex == null || tex == TextureMissing)
 			{
 				tex = LoadTextureResource("Battlers", Battlers, filename, 0);
-				if (tex != null) { flag = true; }
+				if (tex != null && tex != TextureMissing) { flag = true; }
 			}
 			return tex;
 		}
@@ -500,6 +500,8 @@ namespace RPG
 			ClearResourceDictionary(MElist);
 
 			Content.Unload();
+			ClearAudio();
+			Fonts.Clear();
 #if DEBUG
 			Console.WriteLine("clear done");
 #endif
