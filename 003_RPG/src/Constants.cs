@@ -39,6 +39,7 @@ namespace RPG
             PreferMemoryOverPerformance = true;
             IsLowMemory = false;
             EnabledFeatures = Features.All;
+            update_constants();
         }
 
         public static void binary_write(BinaryWriter bw)
