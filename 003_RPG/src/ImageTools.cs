@@ -102,7 +102,7 @@ namespace RPG
 		{
 			// hi is the 60° sector (0–5) and f is the position within it. For example, 150° gives
 			// hi 2 and f 0.5.
-			var hi = (int)Math.Floor(HSV.X / 60f) % 6;
+			var hi = ((int)Math.Floor(HSV.X / 60f) % 6 + 6) % 6;
 			var f = HSV.X / 60f - (float)Math.Floor(HSV.X / 60f);
 			var p = HSV.Z * (1 - HSV.Y);
 			var q = HSV.Z * (1 - f * HSV.Y);
