@@ -122,8 +122,7 @@ namespace ProjectOne
 			}
 		}
 		public Game_Battler smooth_dead_target(int index){
-			// Unlike smooth_target, an out-of-range index throws here.
-			Game_Battler target = members()[index];
+			Game_Battler target = members().ElementAtOrDefault(index);
 			if(target != null && target.dead){
 				return target;
 			} else if(dead_members.Count > 0){
