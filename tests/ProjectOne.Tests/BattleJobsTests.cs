@@ -8,7 +8,7 @@ using Xunit;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// Battle jobs (issue 9) through the game's own classes on the shipped database: encounters,
+	/// Battle jobs through the game's own classes on the shipped database: encounters,
 	/// the four commands and enemy turns, states, victory rewards, defeat and escape; then the
 	/// rules they rest on.
 	/// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// Map effects (issue 15): the overworld minimap, lighting from the autolight script lines,
+	/// Map effects: the overworld minimap, lighting from the autolight script lines,
 	/// weather, pictures and the screen's tone, flash and shake, set by the interpreter as the
 	/// shipped events set them and read by the map spriteset's sprites.
 	/// </summary>
@@ -64,7 +64,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 33: on the overworld, events named "MAP" + a visited map id become minimap pins, and
+		/// On the overworld, events named "MAP" + a visited map id become minimap pins, and
 		/// SPACE slides the minimap down over 10 frames and up again.
 		/// </summary>
 		[Fact]
@@ -101,7 +101,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 34: the lamp's script lines darken the map (colours, then ON once Scene_Map refreshes
+		/// The lamp's script lines darken the map (colours, then ON once Scene_Map refreshes
 		/// the settings); the spriteset then builds a light map from the "SOURCE" event with the
 		/// "OBSTACLE" event's edges as walls. OFF and the Extra → Lighting setting turn it off.
 		/// </summary>
@@ -164,7 +164,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 35: weather from command 236 is drawn by the map spriteset: rain with 24 drops at
+		/// Weather from command 236 is drawn by the map spriteset: rain with 24 drops at
 		/// power 5, and none once a fade to no weather has ended.
 		/// </summary>
 		[Fact]
@@ -192,7 +192,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 35: the painter's picture commands (show, move, rotate, tone, erase) change the
+		/// The painter's picture commands (show, move, rotate, tone, erase) change the
 		/// screen's picture, and its sprite follows it.
 		/// </summary>
 		[Fact]
@@ -221,7 +221,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 35: tone, flash and shake from the interpreter; the tone eases onto its target, the
+		/// Tone, flash and shake from the interpreter; the tone eases onto its target, the
 		/// flash fades out, the shake swings within twice its power and ends centred. A tone set at
 		/// once is a copy, so later easing leaves the command's tone alone.
 		/// </summary>

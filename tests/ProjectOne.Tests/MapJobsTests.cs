@@ -9,7 +9,7 @@ using Xunit;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// The map (issue 8): walking on the start village, event triggers and page conditions, and
+	/// The map: walking on the start village, event triggers and page conditions, and
 	/// the interpreter's branches, stepped frame by frame as Scene_Map steps them.
 	/// </summary>
 	[Collection("Globals")]
@@ -47,7 +47,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Jobs 3/6: the arrows run the leader a tile per 8 frames (16, walking, with RUN held), walls
+		/// The arrows run the leader a tile per 8 frames (16, walking, with RUN held), walls
 		/// stop him, followers trail, and the east gate (player touch) reserves the transfer to
 		/// the overworld; a transfer sets position and facing.
 		/// </summary>
@@ -83,7 +83,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 6: the intro runs by itself (autorun), the guide starts on ACCEPT when faced, and
+		/// The intro runs by itself (autorun), the guide starts on ACCEPT when faced, and
 		/// the later pages win only while their conditions hold.
 		/// </summary>
 		[Fact]
@@ -129,7 +129,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 7: loops, labels and jumps, conditions on switches, variables, gold and items, and
+		/// Loops, labels and jumps, conditions on switches, variables, gold and items, and
 		/// the party and system commands act as their parameters say.
 		/// </summary>
 		[Fact]
@@ -170,7 +170,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 8: after the text of a 101 + 103 message, UP/DOWN and numpad digits set the number
+		/// After the text of a 101 + 103 message, UP/DOWN and numpad digits set the number
 		/// shown in the window and ACCEPT stores it in the variable and lets the event go on.
 		/// </summary>
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// The in-map menu (issue 10): items, equipment, powers, statistics and tactics played with
+	/// The in-map menu: items, equipment, powers, statistics and tactics played with
 	/// keys through their scenes on a new game of the shipped database; then the rules they rest on.
 	/// </summary>
 	[Collection("Globals")]
@@ -22,7 +22,7 @@ namespace ProjectOne.Tests
 		static Game_Actor Actor(string name) => Globals.game_party.members().Cast<Game_Actor>().First(a => a.name == name);
 		static T Data<T>(T[] table, string name) where T : BaseItem => table.First(i => i.name == name);
 
-		/// <summary>Job 13: a Herb heals one hero, a Ration every hero, and each use takes one.</summary>
+		/// <summary>A Herb heals one hero, a Ration every hero, and each use takes one.</summary>
 		[Fact]
 		public void Healing_items_heal_one_or_all_heroes_and_are_consumed()
 		{
@@ -43,7 +43,7 @@ namespace ProjectOne.Tests
 			Assert.Equal(0, Globals.game_party.item_number(ration));
 		}
 
-		/// <summary>Job 13: the Bell (common event 1) closes the menu scenes so the event runs on the map.</summary>
+		/// <summary>The Bell (common event 1) closes the menu scenes so the event runs on the map.</summary>
 		[Fact]
 		public void An_item_with_a_common_event_returns_to_the_map_to_run_it()
 		{
@@ -83,7 +83,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 13: Ann's Sword moves to Cora, whose Dagger goes to the inventory, then Cora takes
+		/// Ann's Sword moves to Cora, whose Dagger goes to the inventory, then Cora takes
 		/// the Sword off; each change shows in her parameters.
 		/// </summary>
 		[Fact]
@@ -108,7 +108,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 14: Dov equips the Heal he bought from his stored powers (paying its cp), casts it
+		/// Dov equips the Heal he bought from his stored powers (paying its cp), casts it
 		/// on Ann for its MP, and puts it back.
 		/// </summary>
 		[Fact]
@@ -137,7 +137,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 16: a hit in battle is recorded for the hero, the party and the current episode, as
+		/// A hit in battle is recorded for the hero, the party and the current episode, as
 		/// the statistics screen reads them.
 		/// </summary>
 		[Fact]
@@ -159,7 +159,7 @@ namespace ProjectOne.Tests
 			Assert.Equal(0, ann.stats.req_index);
 		}
 
-		/// <summary>Job 17: LEFT/RIGHT move a hero between the three places; ACCEPT makes another the leader.</summary>
+		/// <summary>LEFT/RIGHT move a hero between the three places; ACCEPT makes another the leader.</summary>
 		[Fact]
 		public void Tactics_move_a_hero_in_the_line_and_change_the_leader()
 		{

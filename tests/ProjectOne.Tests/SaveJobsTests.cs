@@ -9,7 +9,7 @@ using static RPG.FileTools;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// Saved games (issue 11): save and load through LoadSaveUtilities, the older multi-file
+	/// Saved games: save and load through LoadSaveUtilities, the older multi-file
 	/// layout, zip backups, the developer-mode slot sequence and the error paths they rest on.
 	/// Every test leaves the Saves store without slots or backups, as the title expects.
 	/// </summary>
@@ -49,7 +49,7 @@ namespace ProjectOne.Tests
 			Assert.Equal(Globals.data_system.start_map_id, Globals.game_map.map_id);
 		}
 
-		/// <summary>Jobs 20 and 5: a slot saved from the game loads back the same game.</summary>
+		/// <summary>A slot saved from the game loads back the same game.</summary>
 		[Fact]
 		public void Saved_slot_loads_back_the_party_on_its_map()
 		{
@@ -93,7 +93,7 @@ namespace ProjectOne.Tests
 			Assert.NotNull(Globals.game_achieves);
 		}
 
-		/// <summary>Job 27: a backup packs the slots and restoring it brings them back.</summary>
+		/// <summary>A backup packs the slots and restoring it brings them back.</summary>
 		[Fact]
 		public void Backup_is_packed_restored_and_cleared()
 		{
@@ -114,7 +114,7 @@ namespace ProjectOne.Tests
 			Assert.Equal(0, LoadSaveUtilities.get_backup_size());
 		}
 
-		/// <summary>Job 20's refusal: saving needs a map on the stack and no event running.</summary>
+		/// <summary>Saving needs a map on the stack and no event running.</summary>
 		[Fact]
 		public void Saving_is_refused_without_a_map_or_while_an_event_runs()
 		{
@@ -134,7 +134,7 @@ namespace ProjectOne.Tests
 			}
 		}
 
-		/// <summary>Job 5's error path: a missing or cut slot throws, which Scene_File shows.</summary>
+		/// <summary>A missing or cut slot throws, which Scene_File shows.</summary>
 		[Fact]
 		public void Missing_or_truncated_slot_fails_to_load()
 		{
@@ -157,7 +157,7 @@ namespace ProjectOne.Tests
 			Assert.Throws<EndOfStreamException>(() => new SaveDataBase().binary_read_fast(new BinaryReader(new MemoryStream(cut))));
 		}
 
-		/// <summary>Job 37: visiting slots 4, 2, 3, 1, 4 toggles developer mode, any other order does not.</summary>
+		/// <summary>Visiting slots 4, 2, 3, 1, 4 toggles developer mode, any other order does not.</summary>
 		[Fact]
 		public void Slot_sequence_toggles_developer_mode()
 		{

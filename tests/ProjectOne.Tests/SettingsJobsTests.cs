@@ -12,7 +12,7 @@ using static RPG.FileTools;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// Title, pause and settings screens (issue 13): options kept in the save, the language choice
+	/// Title, pause and settings screens: options kept in the save, the language choice
 	/// and its texts, key rebinding stored in the preferences, and the rules of the preferences
 	/// file they rest on. Every test leaves English, the default bindings and no slots behind.
 	/// </summary>
@@ -37,7 +37,7 @@ namespace ProjectOne.Tests
 			Globals.LoadFont();
 		}
 
-		/// <summary>Job 25: Options changes apply at once and come back with the saved game.</summary>
+		/// <summary>Options changes apply at once and come back with the saved game.</summary>
 		[Fact]
 		public void Option_changed_is_applied_and_found_again_after_save_and_load()
 		{
@@ -67,7 +67,7 @@ namespace ProjectOne.Tests
 			}
 		}
 
-		/// <summary>Job 26: To Title (Scene_End's, as the pause menu's) clears the stack and leaves only the title.</summary>
+		/// <summary>To Title (Scene_End's, as the pause menu's) clears the stack and leaves only the title.</summary>
 		[Fact]
 		public void To_title_clears_the_stack_into_the_title()
 		{
@@ -83,7 +83,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 2: the choice is written to Options.rvdata at once (a killed game keeps it), and the
+		/// The choice is written to Options.rvdata at once (a killed game keeps it), and the
 		/// language switch reloads the texts and the font; every language ships its texts, font and flag.
 		/// </summary>
 		[Fact]
@@ -117,7 +117,7 @@ namespace ProjectOne.Tests
 			Assert.Equal("New Game", Vocab.new_game);
 		}
 
-		/// <summary>Job 28: a key bound in Extra is stored in the preferences and used by Command; defaults restore it.</summary>
+		/// <summary>A key bound in Extra is stored in the preferences and used by Command; defaults restore it.</summary>
 		[Fact]
 		public void Rebinding_is_stored_in_preferences_and_used_by_Command()
 		{

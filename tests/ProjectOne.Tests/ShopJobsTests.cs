@@ -7,7 +7,7 @@ using Xunit;
 namespace ProjectOne.Tests
 {
 	/// <summary>
-	/// Shops (issue 12): the village merchant (event 302 with its goods) and the trainer's skill
+	/// Shops: the village merchant (event 302 with its goods) and the trainer's skill
 	/// shop script, run by the interpreter and then played with keys through their scenes.
 	/// </summary>
 	[Collection("Globals")]
@@ -31,7 +31,7 @@ namespace ProjectOne.Tests
 
 		static Game_Actor Actor(string name) => Globals.game_party.members().Cast<Game_Actor>().First(a => a.name == name);
 
-		/// <summary>Job 21: the merchant sells a Herb at its price and buys it back at half.</summary>
+		/// <summary>The merchant sells a Herb at its price and buys it back at half.</summary>
 		[Fact]
 		public void Merchant_buys_and_sells_at_the_shop_prices()
 		{
@@ -70,7 +70,7 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Job 22: the trainer's powers are paid in gold (Bash) and every hero whose class teaches
+		/// The trainer's powers are paid in gold (Bash) and every hero whose class teaches
 		/// it acquires it; the list opens with its learner preview.
 		/// </summary>
 		[Fact]
