@@ -650,7 +650,7 @@ namespace ProjectOne
     if (move_list.Count < followers.Count) move_list.Add(null);
     else if (move_list.Count > followers.Count) move_list.RemoveAt(move_list.Count - 1);
    }
-   bool visible = Globals.game_player.transparent || Globals.game_switches.show_followers;
+   bool hidden = Globals.game_player.transparent || Globals.game_switches.show_followers;
    for (int i = 0; i < followers.Count; i++)
    {
     Game_Follower f = followers[i];
@@ -663,7 +663,7 @@ namespace ProjectOne
     // Dashing raises followers' speed by one to keep pace.
     if (Globals.game_player.dash) f.move_speed += 1;
     f.update();
-    f.transparent = visible;
+    f.transparent = hidden;
    }
   }
   private int calc_follower_count()
