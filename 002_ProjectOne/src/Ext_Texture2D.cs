@@ -83,7 +83,6 @@ namespace ProjectOne
                     target_rect.X = i * target_rect.Width;
                     target_rect.Y = j * target_rect.Height;
                     target_tex.SetData<Color> (0, target_rect, array, 0, array.Length);
-                    target_rect.Offset (target_rect.Width, 0);
                 }
             }
             return target_tex;
