@@ -152,17 +152,17 @@ public class FileManager_StorageFolder : FileManager
 
 	protected override void DirectoryRecursiveActionFiles(string dirname, Action<string> par)
 	{
-		foreach (string dir in Directory.GetDirectories(dirname + "/*"))
-			this.DirectoryRecursiveActionFiles(dirname + "/" + dir, par);
+		foreach (string dir in Directory.GetDirectories(getWinPath(dirname)))
+			this.DirectoryRecursiveActionFiles(dirname + "/" + Path.GetFileName(dir), par);
 
-		foreach (string f in Directory.GetFiles(dirname + "/*"))
-			par(dirname + "/" + f);
+		foreach (string f in Directory.GetFiles(getWinPath(dirname)))
+			par(dirname + "/" + Path.GetFileName(f));
 	}
 
 	protected override void DirectoryRecursiveActionDirs(string dirname, Action<string> par)
 	{
-		foreach (string dir in Directory.GetDirectories(dirname + "/*"))
-			par(dirname + "/" + dir);
+		foreach (string dir in Directory.GetDirectories(getWinPath(dirname)))
+			par(dirname + "/" + Path.GetFileName(dir));
 	}
 
 	public override void DeleteDirectory(string dirname)

@@ -171,6 +171,13 @@ namespace ProjectOne.Tests
 			Assert.Null(saves.getBytes("Logs/missing.log"));
 			Assert.Null(saves.LoadPng("Save1/pic", null));
 
+			// A header that fails to serialise leaves the file it was to replace as it was.
+			saves.writeTextToFile("Save1/savegame_mono.bin", "old");
+			Assert.ThrowsAny<Exception>(() => saves.writeToFile("Save1/savegame_mono.bin", new SaveDataBase()));
+			Assert.Equal("old", Encoding.UTF8.GetString(saves.getBytes("Save1/savegame_mono.bin")));
+			// Every file of the store, as a name relative to it.
+			Assert.Equal(new[] { "Logs/Debug_1.log", "Save1/savegame_mono.bin" }, saves.GetAllFiles().OrderBy(f => f, StringComparer.Ordinal));
+
 			saves.DeleteAll();
 			Assert.Empty(Directory.GetFileSystemEntries(root));
 		}
