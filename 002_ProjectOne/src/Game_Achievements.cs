@@ -25,9 +25,9 @@ namespace ProjectOne
         public void SetSteps(int achi_id, int steps)
         {
             var achi = data[achi_id];
-            achi.steps = steps;
             if (steps > achi.steps_max)
                 steps = achi.steps_max;
+            achi.steps = steps;
             if (steps == achi.steps_max)
                 _countCompl = -1;
         }

@@ -332,7 +332,7 @@ namespace ProjectOne
         }
         public void evaluate_skill()
         {
-            int value = 0;
+            float value = 0;
             if (!battler.skill_can_use(this.skill))
                 return;
             List<Game_Battler> targets;
@@ -346,8 +346,7 @@ namespace ProjectOne
                 targets = friends_unit.existing_members;
             foreach (Game_Battler t in targets)
             {
-                // The score is truncated to an int, so a fractional share below 1 counts as 0.
-                value = (int)this.evaluate_skill_with_target(t);
+                value = this.evaluate_skill_with_target(t);
                 // Skills that hit all targets sum their scores; single-target skills keep the best
                 // target.
                 if (this.skill.for_all)

@@ -340,7 +340,7 @@ namespace ProjectOne
                 if (Array.IndexOf(triggers, e.trigger) >= 0)
                 {
                     // last_triggered_event_id keeps the same event from firing again on repeated
-                    // checks until a different event fires.
+                    // checks until this event moves (update_nonmoving) or a different event fires.
                     if (e.priority_type != 1 && last_triggered_event_id != e.id)
                     {
                         e.start();
@@ -468,6 +468,9 @@ namespace ProjectOne
                 return;
             if (this.moving)
                 return;
+            // A finished move lets the events here fire again, as Game_Player.move_by_input does.
+            if (last_moving)
+                last_triggered_event_id = -1;
             // Uses & so the touch check always runs, even when last_moving is false.
             if (this.check_touch_event() & last_moving)
                 return;

@@ -2620,9 +2620,7 @@ namespace ProjectOne
                 // 戦闘不能でない場合
                 if (battler.exist)
                 {
-                    // The animation id comes from parameter 1, the same value used to pick the
-                    // target.
-                    battler.animation_id = (int)paramList[1];
+                    battler.animation_id = (int)paramList[2];
                 }
             }
             return true;
@@ -3241,9 +3239,7 @@ namespace ProjectOne
             var quest_line = questline_str.Split(',');
             string quest_name = quest_line[0];
             int stepid = int.Parse(quest_line[1]);
-            int vid = 0;
-            // The third field only decides the step text through int.TryParse.
-            string step_comment = int.TryParse(quest_line[2], out vid).ToString();
+            string step_comment = quest_line[2];
             Quest_Step step = new Quest_Step(stepid, step_comment.ToString());
             // Quests are matched by exact title. A step already present is ignored, and a new
             // title creates a started log.

@@ -152,8 +152,8 @@ namespace ProjectOne
 
         /// <summary>
         /// A nonzero type switches at once, while a switch to 0 keeps the old type until the fade
-        /// ends, so the effect can thin out. weather_max is set straight to the target, so
-        /// update_weather has nothing left to blend.
+        /// ends, so the effect can thin out. weather_max blends to the target in update_weather,
+        /// or is set straight to it when the duration is 0.
         /// </summary>
         public void weather(int type, int power, int duration)
         {
@@ -175,8 +175,8 @@ namespace ProjectOne
             if (this.weather_duration == 0)
             {
                 this.weather_type = this.weather_type_target;
+                this.weather_max = this.weather_max_target;
             }
-            this.weather_max = this.weather_max_target;
         }
 
         public void update()

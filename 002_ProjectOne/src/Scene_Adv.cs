@@ -228,9 +228,9 @@ namespace ProjectOne
             // This download is async and not awaited, so get_sale_for usually sees the text from
             // an earlier call. On the first showing it may see nothing, which gives a sale of 0.
             get_stringfromfile();
-            sale = get_sale_for(adverts[ads_order[counter]].game_index);
             // Game index 2 is the free download advert; it never shows a sale.
             download = (adverts[ads_order[counter]].game_index == 2);
+            sale = get_sale_for(adverts[ads_order[counter]].game_index);
             old_banners = false;
             // Game indexes above 3 use the other game's logo, label scale and offsets.
             bool ns_mode = adverts[ads_order[counter]].game_index > 3;

@@ -1078,7 +1078,7 @@ namespace ProjectOne
 
                 case 13:
                     string1 = Vocab.xp_plus;
-                    num = actor.def;
+                    num = actor.xpbon_plus;
                     value = (float)bonus;
                     param_w = 84;
 

@@ -77,6 +77,12 @@ namespace ProjectOne.Tests
 		{
 			Battle(1);
 			Game_Enemy slime = Enemy(0);
+			// A battle event's animation command plays the given animation on the target.
+			var interpreter = new Game_Interpreter(0, false);
+			interpreter.setup(new[] { new EventCommand { code = 337, parameters = new object[] { 0, 0, 5 } }, new EventCommand { code = 0, parameters = new object[0] } }, 0, 0);
+			interpreter.update();
+			Assert.Equal(5, slime.animation_id);
+
 			Actor(0).action.set_attack();
 			Actor(0).action.target_index = 0;
 			Assert.Same(slime, Execute(Actor(0)));
@@ -105,6 +111,15 @@ namespace ProjectOne.Tests
 			Assert.Equal(-herb.hp_recovery, Actor(3).hp_damage);
 			Assert.Equal(Actor(3).maxhp - 80 + herb.hp_recovery, Actor(3).hp);
 			Assert.Equal(0, Globals.game_party.item_number(herb));
+
+			// A hero acting on his own scores a healing power by the share of HP it would restore.
+			mage.skills_id.Add(2);
+			Actor(0).hp -= 50;
+			var scored = new Game_BattleAction(mage);
+			scored.set_skill(2);
+			scored.evaluate_skill();
+			Assert.InRange(scored.value, 0.01f, 0.99f);
+			Assert.Equal(0, scored.target_index);
 		}
 
 		[Fact]

@@ -164,14 +164,17 @@ namespace ProjectOne.Tests
 		}
 
 		/// <summary>
-		/// Weather from command 236 is drawn by the map spriteset: rain with 24 drops at
-		/// power 5, and none once a fade to no weather has ended.
+		/// Weather from command 236 is drawn by the map spriteset: rain that thickens over its
+		/// duration to 24 drops at power 5, thins out again, and is gone once a fade to no weather
+		/// has ended.
 		/// </summary>
 		[Fact]
 		public void Weather_from_the_interpreter_is_drawn_by_the_map_spriteset()
 		{
 			var screen = Globals.game_map.screen;
 			Run(Command(236, 1, 5, 30, false));
+			Assert.Equal((1, 0.0), (screen.weather_type, screen.weather_max));
+			Frames(screen, 30);
 			var spriteset = new Spriteset_Map();
 			var weather = Field<Spriteset_Weather>(spriteset, "weather");
 			Assert.Equal((1, 24), (weather.type, weather.max));
@@ -181,7 +184,11 @@ namespace ProjectOne.Tests
 			Draw(spriteset);
 
 			Run(Command(236, 0, 0, 30, false));
-			Frames(screen, 29);
+			Frames(screen, 15);
+			spriteset.update();
+			Assert.Equal(1, weather.type);
+			Assert.InRange(weather.max, 11, 12);
+			Frames(screen, 14);
 			spriteset.update();
 			Assert.Equal(1, weather.type);
 			Frames(screen, 1);

@@ -130,7 +130,8 @@ namespace ProjectOne.Tests
 
 		/// <summary>
 		/// Loops, labels and jumps, conditions on switches, variables, gold and items, and
-		/// the party and system commands act as their parameters say.
+		/// the party and system commands and a quest started by a script line act as their
+		/// parameters say.
 		/// </summary>
 		[Fact]
 		public void Interpreter_branches_loops_jumps_and_party_commands()
@@ -158,7 +159,8 @@ namespace ProjectOne.Tests
 				Command(412, 0),
 				Command(129, 0, 2, 1, 0),                              // actor 2 leaves
 				Command(134, 0, 0),
-				Command(136, 0, 0));
+				Command(136, 0, 0),
+				Command(355, 0, "#XNA log_start_quest(lost_key,1,Find the key)"));
 			Assert.Equal(3, Globals.game_variables[4]);
 			Assert.False(Globals.game_switches[7]);
 			Assert.False(Globals.game_switches[8]);
@@ -167,6 +169,7 @@ namespace ProjectOne.Tests
 			Assert.DoesNotContain(2, Globals.game_party.actors);
 			Assert.True(Globals.game_system.save_disabled);
 			Assert.True(Globals.game_system.encounter_disabled);
+			Assert.Equal("Find the key", Globals.game_party.quest_logs.Single().steps.Single().description);
 		}
 
 		/// <summary>

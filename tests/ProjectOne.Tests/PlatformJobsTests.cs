@@ -63,6 +63,10 @@ namespace ProjectOne.Tests
 			provider.set_progress(11, 5);
 			Assert.Equal(20, Globals.game_achieves[11].steps);
 			Assert.Equal(1, Globals.game_achieves.CompletedCount);
+			// Steps copied in from a save are clamped too, and complete the achievement.
+			Globals.game_achieves.SetSteps(41, 50);
+			Assert.Equal(10, Globals.game_achieves[41].steps);
+			Assert.Equal(2, Globals.game_achieves.CompletedCount);
 
 			byte[] blob = LoadSaveUtilities.save_single_blob();
 			provider.reset_achievements();
