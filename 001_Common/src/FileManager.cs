@@ -220,15 +220,15 @@ Donec dolor nisl, sagittis vitae posuere a, fringilla sit amet est. Aliquam erat
 	/// </summary>
 	public void writeToFile(string name, IBinarizable item) //save item to file
 	{
-			using (MemoryStream ms = new MemoryStream(1024*256))
-			{
-				BinaryWriter bw = new BinaryWriter(ms);
-				item.binary_write(bw);
-				// Rewinds so that CopyTo starts from the first byte written.
-				ms.Position = 0;
-				using (var s = OpenStreamWrite(name))
-					ms.CopyTo(s);
-			}
+		using (MemoryStream ms = new MemoryStream(1024*256))
+		{
+			BinaryWriter bw = new BinaryWriter(ms);
+			item.binary_write(bw);
+			// Rewinds so that CopyTo starts from the first byte written.
+			ms.Position = 0;
+			using (var s = OpenStreamWrite(name))
+				ms.CopyTo(s);
+		}
 	}
 
 	public void writeToFile(string name, byte[] bytes)
